@@ -6,7 +6,7 @@ namespace Talnerex.TradeCensus.Mobile.Common
     {
         #region PathHelper
         /// <summary>
-        /// UWP and Windows Phone keep images under Assets/, for example "Assets/home_menu.png";
+        /// UWP keeps images under Assets/, for example "Assets/home_menu.png";
         /// other platforms take the bare file name.
         /// </summary>
         public static string GetImagePath(string fileName)
@@ -14,7 +14,6 @@ namespace Talnerex.TradeCensus.Mobile.Common
             switch (Device.RuntimePlatform)
             {
                 case Device.UWP:
-                case Device.WinPhone:
                     return $"Assets/{fileName}";
                 default:
                     return fileName;

@@ -39,7 +39,6 @@ namespace Talnerex.TradeCensus.Mobile.Common
                 case Device.iOS:
                     return "<hockeyapp-ios-app-id>";
                 case Device.UWP:
-                case Device.WinPhone:
                     return "<hockeyapp-uwp-app-id>";
             }
             return null;

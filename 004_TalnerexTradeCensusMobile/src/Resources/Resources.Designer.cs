@@ -312,7 +312,7 @@ namespace Talnerex.TradeCensus.Mobile.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized formatted string similar to Page is not implemented..
+        ///   Looks up a localized formatted string similar to The {0} page is not implemented..
         /// </summary>
         public static string ErrorMessagePageNotImplemented {
             get {
@@ -465,7 +465,7 @@ namespace Talnerex.TradeCensus.Mobile.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized formatted string similar to Last sync:.
+        ///   Looks up a localized formatted string similar to Last sync: {0}.
         /// </summary>
         public static string LastSyncedAt {
             get {
@@ -474,7 +474,7 @@ namespace Talnerex.TradeCensus.Mobile.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized formatted string similar to Logged in as:.
+        ///   Looks up a localized formatted string similar to Logged in as: {0}.
         /// </summary>
         public static string LoggedInAs {
             get {
@@ -780,7 +780,7 @@ namespace Talnerex.TradeCensus.Mobile.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized formatted string similar to Required:  {0}.
+        ///   Looks up a localized formatted string similar to Required:.
         /// </summary>
         public static string RequiredOutlets {
             get {

@@ -74,7 +74,7 @@ namespace Talnerex.TradeCensus.Mobile.Services
             var user = this._synchronizationContext.GetCurrentUser();
             // A new User is built on each call, with CreatedOn and ModifiedOn set to the time of
             // the call rather than taken from stored values.
-            return user == null ? null : new User
+            return user == null ? null : new Models.User
                                                 {
                                                     Id = user.Id,
                                                     CreatedOn = DateTime.Now,
