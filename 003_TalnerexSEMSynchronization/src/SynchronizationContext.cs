@@ -397,6 +397,19 @@ namespace Talnerex.SEM.Synchronization
             await this.DeleteOnlineAsync(entities);
         }
 
+        /// <summary>
+        /// Queues an action, sent by the UpdateJob of the next synchronization.
+        /// </summary>
+        public async Task ExecuteAsync(object action)
+        {
+            if (action == null)
+            {
+                throw new ArgumentNullException("action");
+            }
+
+            await this.operationQueue.EnqueueAsync(new Operation(action, OperationType.Action));
+        }
+
         /// <param name="silentDuplicateExceptionHandling">If ODataDuplicateEntryException should be caught or not</param>
         /// <param name="enumeratorId">This should be set to the id of the enumerator that invokes this method</param>
         public async Task SynchronizeAsync(bool silentDuplicateExceptionHandling = false, string enumeratorId = null, bool operationOnlySync = false)
