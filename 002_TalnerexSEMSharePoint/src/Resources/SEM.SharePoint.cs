@@ -84,12 +84,12 @@ namespace Talnerex.SEM.SharePoint.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Fetching metadata of document {hfid}..
+        ///   Looks up a localized string similar to Fetching metadata of document {0}..
         /// </summary>
         internal static string FetchingMetaData {
             get {
-                // The placeholders in these texts are names like {hfid}, not indices like {0}, so
-                // values go in by name.
+                // The placeholders in the called texts are indices like {0}, filled by
+                // string.Format in the order of the call's arguments.
                 return ResourceManager.GetString("FetchingMetaData", resourceCulture);
             }
         }
@@ -124,7 +124,7 @@ namespace Talnerex.SEM.SharePoint.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Metadata of {hfid} deleted..
+        ///   Looks up a localized string similar to Metadata of {0} deleted..
         /// </summary>
         internal static string MetaDataDeleted {
             get {
@@ -133,7 +133,7 @@ namespace Talnerex.SEM.SharePoint.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document {fileName} set metadata for Library {hfid}..
+        ///   Looks up a localized string similar to Document {0} set metadata..
         /// </summary>
         internal static string MetaDataSet {
             get {
@@ -145,7 +145,7 @@ namespace Talnerex.SEM.SharePoint.Resources
         ///   Looks up a localized string similar to Will retrieve {0} metadata items..
         /// </summary>
         internal static string NumberOfMetaDataItems {
-            // Unlike its neighbours, this entry uses a numbered placeholder, so string.Format with
+            // This entry uses a numbered placeholder, so string.Format with
             // one argument fills it.
             get {
                 return ResourceManager.GetString("NumberOfMetaDataItems", resourceCulture);
@@ -173,7 +173,7 @@ namespace Talnerex.SEM.SharePoint.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Synchronizing document with hfid {hfid}..
+        ///   Looks up a localized string similar to Synchronizing document {0} of {1}..
         /// </summary>
         internal static string SynchronizationDocument {
             get {
@@ -182,7 +182,7 @@ namespace Talnerex.SEM.SharePoint.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Will synchronize {count} documents..
+        ///   Looks up a localized string similar to Will synchronize {0} documents..
         /// </summary>
         internal static string SynchronizationDocuments {
             get {
@@ -191,7 +191,7 @@ namespace Talnerex.SEM.SharePoint.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Synchronization ended with error: {exceptionMessage}..
+        ///   Looks up a localized string similar to Synchronization ended with error: {0} of {1} documents failed..
         /// </summary>
         internal static string SynchronizationEndResultException {
             get {
@@ -210,7 +210,7 @@ namespace Talnerex.SEM.SharePoint.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Synchronization started..
+        ///   Looks up a localized string similar to Synchronization failed: {0}.
         /// </summary>
         internal static string SynchronizationFailed {
             get {
@@ -291,7 +291,7 @@ namespace Talnerex.SEM.SharePoint.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to [Inner Exception]: {innerException}.
+        ///   Looks up a localized string similar to [Inner Exception]: {0}.
         /// </summary>
         internal static string WebserviceErrorInnerException {
             get {

@@ -88,7 +88,7 @@ namespace Talnerex.SEM.Synchronization.Exceptions
 			// Neither reader is disposed here, so closing the response stream is left to the
 			// caller.
 			var reader = new JsonTextReader(new StreamReader(webResponse.GetResponseStream()));
-			return serializer.Deserialize<CrmErrorResponse>(reader).Error;
+			return serializer.Deserialize<CrmErrorResponse>(reader)?.Error;
 		}
 
 		/// <summary>

@@ -45,7 +45,7 @@ namespace Talnerex.SEM.Synchronization.OData
 
 		#region Methods
 		/// <summary>
-		/// Builds &lt;root&gt;\&lt;Collection&gt;(&lt;Id&gt;) and, when read-only collections are
+		/// Builds &lt;root&gt;/&lt;Collection&gt;(&lt;Id&gt;) and, when read-only collections are
 		/// mapped, a $expand of their OData names joined by commas, so related rows arrive in the
 		/// same response.
 		/// </summary>
@@ -56,7 +56,7 @@ namespace Talnerex.SEM.Synchronization.OData
 			var uriBuilder = new System.UriBuilder(uri);
 
 			// Include the root path
-			uriBuilder.Path += (!uriBuilder.Path.EndsWith("\\")) ? "\\" : string.Empty;
+			uriBuilder.Path += (!uriBuilder.Path.EndsWith("/")) ? "/" : string.Empty;
 
 			// Entity
 			uriBuilder.Path += mapping.Collection;

@@ -95,7 +95,7 @@ namespace Talnerex.SEM.Synchronization.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Created record &apos;{0}&apos; of type &apos;{1}&apos;..
+        ///   Looks up a localized string similar to Created record of type &apos;{0}&apos;..
         /// </summary>
         public static string CreatedRecord {
             get {
@@ -131,7 +131,7 @@ namespace Talnerex.SEM.Synchronization.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Creating record &apos;{0}&apos; of type &apos;{1}&apos;....
+        ///   Looks up a localized string similar to Creating record of type &apos;{0}&apos;....
         /// </summary>
         public static string CreatingRecord {
             get {
@@ -176,7 +176,7 @@ namespace Talnerex.SEM.Synchronization.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Deleted record with identifier &apos;{0}&apos;..
+        ///   Looks up a localized string similar to Deleted record..
         /// </summary>
         public static string DeletedRecord {
             get {
@@ -194,7 +194,7 @@ namespace Talnerex.SEM.Synchronization.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Deleting all records of type &apos;{0}&apos;... .
+        ///   Looks up a localized string similar to Deleting record....
         /// </summary>
         public static string DeletingRecord {
             get {
@@ -203,7 +203,7 @@ namespace Talnerex.SEM.Synchronization.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Downloaded amount &apos;{0}&apos; of records of type &apos;{1}&apos;. Next execution in &apos;{2}&apos;..
+        ///   Looks up a localized string similar to Downloaded amount &apos;{0}&apos; of records of type &apos;{1}&apos;..
         /// </summary>
         public static string DownloadedAmountOfRecords {
             get {
@@ -266,7 +266,7 @@ namespace Talnerex.SEM.Synchronization.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Mapping failed while mapping from type &apos;{0}&apos; to type &apos;{1}&apos;..
+        ///   Looks up a localized string similar to Mapping failed while mapping from type &apos;{0}&apos;..
         /// </summary>
         public static string MappingFailed {
             get {
@@ -365,7 +365,7 @@ namespace Talnerex.SEM.Synchronization.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log for date &apos;{0}&apos;.
+        ///   Looks up a localized string similar to Log for user &apos;{0}&apos;.
         /// </summary>
         public static string SyncLogName {
             get {
@@ -410,7 +410,7 @@ namespace Talnerex.SEM.Synchronization.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Updated record &apos;{0}&apos; of type &apos;{1}&apos;..
+        ///   Looks up a localized string similar to Updated record of type &apos;{0}&apos;..
         /// </summary>
         public static string UpdatedRecord {
             get {
@@ -428,7 +428,7 @@ namespace Talnerex.SEM.Synchronization.Resources
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Updating record &apos;{0}&apos; of type &apos;{1}&apos;....
+        ///   Looks up a localized string similar to Updating record of type &apos;{0}&apos;....
         /// </summary>
         public static string UpdatingRecord {
             get {

@@ -25,9 +25,9 @@ namespace Talnerex.SEM.Synchronization.OData.Serialization
         
 		protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
 		{
-			// Opt-in is forced, whatever the caller asks for, so only members marked for JSON
-			// serialization are ever candidates.
-			var properties = base.CreateProperties(type, MemberSerialization.OptIn);
+			// Every member the type's serialization mode allows is a candidate; the mapping below
+			// keeps only the mapped ones.
+			var properties = base.CreateProperties(type, memberSerialization);
             
             // Check if the object should be ignored
             if (type.GetTypeInfo().GetCustomAttribute<IgnoreMappingAttribute>() != null)
