@@ -66,7 +66,7 @@ namespace Microsoft.IdentityModel.Clients.ActiveDirectory
                 }
                 string resource;
                 values.TryGetValue("resource_id", out resource);
-                return new AuthenticationParameters { Authority = authority, Resource = resource };
+                return new AuthenticationParameters { Authority = authority.Replace("oauth2/authorize", string.Empty), Resource = resource };
             }
         }
     }
