@@ -18,6 +18,7 @@ using Talnerex.TradeCensus.Mobile.Services.Interfaces;
 using Talnerex.TradeCensus.Mobile.Views;
 using Xamarin.Forms;
 using EnumeratorType = Talnerex.TradeCensus.Mobile.Models.Enums.EnumeratorType;
+using IDialogService = Talnerex.TradeCensus.Mobile.Services.Interfaces.IDialogService;
 
 namespace Talnerex.TradeCensus.Mobile.ViewModels
 {

@@ -425,8 +425,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
                 // back-check status.
                 this.DraftSurveyCounter = await _surveyService.GetSurveyCountByStatus(StatusCode.Draft);
             }
-            //Is hardcoded for now.
-            this.SubmittedSurveyCounter = 110;
+            this.SubmittedSurveyCounter = await _surveyService.GetSurveyCountByStatus(StatusCode.Submitted);
         }
     
         /// <summary>
@@ -508,9 +507,8 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
         /// </summary>
         private void NavigateToSubmittedSurveysPage()
         {
-            // No page is opened. An alert is built from the page-not-implemented resource, with
-            // the page name in the first slot and the generic message in the second.
-            this.UserDialogService.Alert(string.Format(Resources.Resources.ErrorMessagePageNotImplemented, "Submitted surveys", Resources.Resources.ErrorMessageNotImplemented));
+            // No page is opened. The alert names the feature, under the page-not-implemented title.
+            this.UserDialogService.Alert(string.Format(Resources.Resources.ErrorMessageNotImplemented, "Submitted surveys"), Resources.Resources.ErrorMessagePageNotImplemented);
         }
     
         /// <summary>
@@ -518,9 +516,8 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
         /// </summary>
         private void NavigateToMapOverviewPage()
         {
-            // No page is opened. An alert is built from the page-not-implemented resource, with
-            // the page name in the first slot and the generic message in the second.
-            this.UserDialogService.Alert(string.Format(Resources.Resources.ErrorMessagePageNotImplemented, "Map overview", Resources.Resources.ErrorMessageNotImplemented));
+            // No page is opened. The alert names the feature, under the page-not-implemented title.
+            this.UserDialogService.Alert(string.Format(Resources.Resources.ErrorMessageNotImplemented, "Map overview"), Resources.Resources.ErrorMessagePageNotImplemented);
         }
     
         /// <summary>

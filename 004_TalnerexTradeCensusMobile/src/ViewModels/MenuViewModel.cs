@@ -189,10 +189,14 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
         }
 
         /// <summary>
-        /// Command takes a synchronous Action, so this async void wrapper awaits the export.
+        /// Command takes a synchronous Action, so this async void wrapper awaits the export. Every
+        /// tap on the title counts; the fourth exports and starts the count again.
         /// </summary>
         private async void Export()
         {
+            if (++_tapCount < TapsRequiredExport)
+                return;
+            _tapCount = 0;
             await ExportDatabase();
         }
 

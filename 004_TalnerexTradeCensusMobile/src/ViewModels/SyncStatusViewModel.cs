@@ -18,6 +18,7 @@ using Talnerex.TradeCensus.Mobile.Models.Interfaces;
 using Talnerex.TradeCensus.Mobile.Resources;
 using Talnerex.TradeCensus.Mobile.Services.Interfaces;
 using Xamarin.Forms;
+using IDialogService = Talnerex.TradeCensus.Mobile.Services.Interfaces.IDialogService;
 
 namespace Talnerex.TradeCensus.Mobile.ViewModels
 {
@@ -308,15 +309,15 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
                     await _accomplishmentService.RecalculateAccomplishmentsForUserAsync();
                 }
 
-                // The first pass runs with requireUploadSync false. The second pass, after
-                // pictures are processed, runs with true.
-                await _synchronizationContext.SynchronizeAsync(forced: true, enumeratorId: enumeratorId, requireUploadSync: false);
+                // The first pass runs with operationOnlySync false. The second pass, after
+                // pictures are processed, runs with true (upload only).
+                await _synchronizationContext.SynchronizeAsync(silentDuplicateExceptionHandling: true, enumeratorId: enumeratorId, operationOnlySync: false);
 
                 // Document sync failures are only tracked, so the data sync still finishes and the
                 // sync counts as successful.
                 try
                 {
-                    await _documentContext.SynchronizeAsync(forced: true);
+                    await _documentContext.SynchronizeAsync(saveSuccesfullUploads: true);
                 }
                 catch (Exception e)
                 {
@@ -338,7 +339,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
                 // upload pass.
                 await _surveyService.ProcessUploadedPictures();
 
-                await _synchronizationContext.SynchronizeAsync(forced: true, enumeratorId: enumeratorId, requireUploadSync: true);
+                await _synchronizationContext.SynchronizeAsync(silentDuplicateExceptionHandling: true, enumeratorId: enumeratorId, operationOnlySync: true);
 
                 // Recalculates once more after the upload pass, so accomplishments reflect the
                 // final synced data.
@@ -390,7 +391,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
             // exception from the sync.
             if (!HasNoInitialRequiredData && !HasErrors && !HasException)
             {
-                UserDialogService.Alert(string.Format(Resources.Resources.SuccessfulSyncMessage, "Succesfull sync", Resources.Resources.ErrorMessageNotImplemented));
+                UserDialogService.Alert(Resources.Resources.SuccessfulSyncMessage);
             }
 
             Application.Current.MainPage = new Views.MasterDetailView();
@@ -404,19 +405,19 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
         {
             if (ex is NetworkException || ex is HttpRequestException)
             {
-                UserDialogService.Alert(Resources.Resources.EnvironmentSelectionViewNoInternetTitle, AlertType.Warning.ToString());
+                UserDialogService.Alert(Resources.Resources.EnvironmentSelectionViewNoInternetTitle, "Warning");
             }
             else if (ex is CrmUnexpectedException)
             {
-                UserDialogService.Alert(Resources.Resources.SyncCrmUnhandled, AlertType.Error.ToString());
+                UserDialogService.Alert(Resources.Resources.SyncCrmUnhandled, "Error");
             }
             else if (ex is SynchronizationException)
             {
-                UserDialogService.Alert(Resources.Resources.SyncFailed, AlertType.Error.ToString());
+                UserDialogService.Alert(Resources.Resources.SyncFailed, "Error");
             }
             else
             {
-                UserDialogService.Alert(ex.Message, AlertType.Info.ToString());
+                UserDialogService.Alert(ex.Message, "Info");
             }
 
             HasException = true;
