@@ -507,8 +507,9 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
         /// </summary>
         private void NavigateToSubmittedSurveysPage()
         {
-            // No page is opened. The alert names the feature, under the page-not-implemented title.
-            this.UserDialogService.Alert(string.Format(Resources.Resources.ErrorMessageNotImplemented, "Submitted surveys"), Resources.Resources.ErrorMessagePageNotImplemented);
+            // No page is opened. An alert is built from the page-not-implemented resource, with
+            // the page name in the first slot and the generic message in the second.
+            this.UserDialogService.Alert(string.Format(Resources.Resources.ErrorMessagePageNotImplemented, "Submitted surveys", Resources.Resources.ErrorMessageNotImplemented));
         }
     
         /// <summary>
@@ -516,8 +517,9 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
         /// </summary>
         private void NavigateToMapOverviewPage()
         {
-            // No page is opened. The alert names the feature, under the page-not-implemented title.
-            this.UserDialogService.Alert(string.Format(Resources.Resources.ErrorMessageNotImplemented, "Map overview"), Resources.Resources.ErrorMessagePageNotImplemented);
+            // No page is opened. An alert is built from the page-not-implemented resource, with
+            // the page name in the first slot and the generic message in the second.
+            this.UserDialogService.Alert(string.Format(Resources.Resources.ErrorMessagePageNotImplemented, "Map overview", Resources.Resources.ErrorMessageNotImplemented));
         }
     
         /// <summary>
