@@ -425,8 +425,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
                 // back-check status.
                 this.DraftSurveyCounter = await _surveyService.GetSurveyCountByStatus(StatusCode.Draft);
             }
-            //Is hardcoded for now.
-            this.SubmittedSurveyCounter = 110;
+            this.SubmittedSurveyCounter = await _surveyService.GetSurveyCountByStatus(StatusCode.Submitted);
         }
     
         /// <summary>
