@@ -234,7 +234,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels {
                 // A reopened survey is already stored, so only new surveys are saved here, along
                 // with the answers to prospect-linked questions.
                 if (!ReopendSurvey) {
-                    await _surveyService.SaveSurveyAsync(SurveyReference, SurveyReference.Template.Questions);
+                    await _surveyService.SaveSurveyAsync(SurveyReference, SurveyReference.Template.Questions, false);
                     foreach (var question in SurveyReference.Template.Questions.Where(q => q.ProspectFieldId != null && q.ProspectFieldId.Value != Guid.Empty))
                     {
                         await _questionManager.SaveAnswer(false, SurveyReference, question);
@@ -407,7 +407,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels {
             return new ConfirmConfig() {
                 CancelText = Resources.Resources.GeoLocationLongDurationSetManual,
                 OkText = Resources.Resources.GeoLocationLongDurationWait,
-                Message = Resources.Resources.GeoLocationLongDurationMessage,
+                Message = string.Format(Resources.Resources.GeoLocationLongDurationMessage, _timeoutMilliseconds / 1000),
                 Title = Resources.Resources.Confirm
             };
         }

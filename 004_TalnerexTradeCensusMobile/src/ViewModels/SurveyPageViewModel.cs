@@ -202,6 +202,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
                 question.SelectedAnswerOption = null;
                 question.SelectedAnswerOption = option;
                 question.Answer.QuestionOptionId = option.Id;
+                question.Answer.StringValue = option.Value;
             }
             question.ShowMandatoryQuestionMessage = false;
         }
@@ -304,7 +305,6 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
             {
                 question.Answer.SetAnswer(question.Answer.StringValue);
             }
-            question.Answer.Answered = true;
             await _questionManager.SaveAnswer(false, Survey, question);
 
             if (!question.CanHaveMultipleAnswers || question.AnswerType != SurveyAnswerType.MultipleOptions)
