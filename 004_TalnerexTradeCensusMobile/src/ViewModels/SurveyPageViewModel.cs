@@ -26,7 +26,6 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
     {
         #region Attributes
 
-        private readonly INavigation _navigation;
         private readonly ISurveyService _surveyService;
         private readonly IQuestionManager _questionManager;
         private readonly ICurrentUserService _currentUserService;
@@ -40,7 +39,6 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
         public SurveyPageViewModel(INavigation navigation, IAnalyticsService analyticsService, ISynchronizationContext synchronizationContext, IDialogService dialogService, IDocumentContext documentContext, IProspectService prospectService, ICurrentUserService currentUserService, ISurveyService surveyService, IQuestionManager questionManager)
             : base(navigation, analyticsService, synchronizationContext, dialogService, documentContext, prospectService, currentUserService, surveyService)
         {
-            _navigation = navigation;
             _surveyService = surveyService;
             _questionManager = questionManager;
             _currentUserService = currentUserService;
@@ -406,7 +404,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
                     .SelectMany(GetComboQuestions).Where(q => q.Answer.IntegerAnswerString != null).ToList();
                 await _surveyService.SubmitSurveyAsync(Survey, questions, subQuestions);
                 await UserDialogService.AlertAsync(Resources.Resources.SurveySubmittedDedicationMessage, Resources.Resources.SurveySubmittedMessage);
-                await _navigation.PopToRootAsync();
+                await Navigation.PopToRootAsync();
             }
             catch (Exception ex)
             {
@@ -424,7 +422,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
                 await _surveyService.CancelBackCheckSurvey(Survey);
             else
                 await _surveyService.RemoveSurveyOnCancel(Survey);
-            await _navigation.PopToRootAsync();
+            await Navigation.PopToRootAsync();
         }
 
         private async Task KeepAsDraft()
@@ -433,7 +431,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
             {
                 await SaveQuestion(CurrentSurveyQuestion);
                 await _surveyService.SaveSurveyAsync(Survey, SurveyQuestions, false);
-                await _navigation.PopToRootAsync();
+                await Navigation.PopToRootAsync();
             }
             catch (Exception ex)
             {
