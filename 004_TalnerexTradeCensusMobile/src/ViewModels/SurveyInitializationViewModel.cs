@@ -407,7 +407,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels {
             return new ConfirmConfig() {
                 CancelText = Resources.Resources.GeoLocationLongDurationSetManual,
                 OkText = Resources.Resources.GeoLocationLongDurationWait,
-                Message = Resources.Resources.GeoLocationLongDurationMessage,
+                Message = string.Format(Resources.Resources.GeoLocationLongDurationMessage, _timeoutMilliseconds / 1000),
                 Title = Resources.Resources.Confirm
             };
         }
