@@ -1,4 +1,3 @@
-using Talnerex.TradeCensus.Mobile.Authorization.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
