@@ -276,7 +276,7 @@ namespace TradeCensus.Tests
     /// <summary>
     /// The app's container over one SQLite file for both databases, with an external user of a territory
     /// (enumerator or back checker) and a template: a choice question whose option Kiosk unlocks a free-text
-    /// question, a number question, a picture question and a back-check question.
+    /// question, a number question, a picture question and an optional back-check question.
     /// </summary>
     internal sealed class SurveysKit : NinjectModule, ISynchronizationPlatform, IDocumentPlatform, IConfigurationService, IAuthenticationService, IGeolocator, IDisposable
     {
@@ -361,6 +361,7 @@ namespace TradeCensus.Tests
             kit.Picture = kit.Question(4, SurveyAnswerType.Picture, "Shop front");
             kit.BackCheck = kit.Question(5, SurveyAnswerType.FreeText, "Was the outlet visited?");
             kit.BackCheck.IsForBackChecking = true;
+            kit.BackCheck.IsMandatory = false;
             await db.InsertAllAsync(new[] { kit.Choice, kit.Dependent, kit.Number, kit.Picture, kit.BackCheck });
             await db.InsertAllAsync(new[] { kit.Kiosk, kit.Shop });
             return kit;

@@ -157,10 +157,10 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
             if (Survey.Template?.Questions == null)
                 Survey = await _surveyService.GetSurveyById(Survey.Id);
 
-            // Back checkers answer the back-check questions, enumerators the others; combo-screen
-            // children show inside their parent.
+            // Back checkers answer only the back-check questions; combo-screen children show inside
+            // their parent.
             var questions = Survey.Template.Questions.Where(q => q.QuestionVisibility == Models.Enums.SurveyQuestion.QuestionVisibility.Always && q.ParentQuestionId == null
-                && (q.AnswerType == SurveyAnswerType.SurveyComplete || q.IsForBackChecking == IsBackChecker));
+                && (!IsBackChecker || q.IsForBackChecking || q.AnswerType == SurveyAnswerType.SurveyComplete));
             foreach (var question in _questionManager.RetrieveQuestionsFromExistingSurvey(Survey.Template, questions))
                 SurveyQuestions.Add(question);
             _surveyService.SetLastItem(SurveyQuestions);
