@@ -248,6 +248,26 @@ namespace TradeCensus.Tests
                 Assert.Equal(BackCheckStatus.Pending, (await kit.StoredSurveyAsync(pending)).BackCheckStatus);
             }
         }
+
+        [Fact]
+        public async Task BackCheckSubmitUpdatesTheDownloadedAnswer()
+        {
+            using (var kit = await SurveysKit.StartAsync(TradeCensusRole.BackChecker))
+            {
+                var survey = new Survey { Name = "Kiosk", TemplateId = kit.Template.Id, StatusCode = SurveyStatus.Submitted, ResubmissionCounter = 1, BackCheckStatus = BackCheckStatus.Pending };
+                var downloaded = new SurveyQuestionAnswer { SurveyId = survey.Id, QuestionId = kit.BackCheck.Id, AnswerType = SurveyAnswerType.FreeText, FreeTextAnswer = "yes", StringValue = "yes", CreatedOn = DateTime.Now.AddDays(-2) };
+                await kit.DatabaseConnection.InsertAsync(survey);
+                await kit.DatabaseConnection.InsertAsync(downloaded);
+
+                var vm = await OpenAsync(kit, survey);
+                await NextAsync(vm);
+                vm.SubmitCommand.Execute(null);
+                await SurveysKit.Until(() => kit.NavigationCalls.Calls.Contains("PopToRootAsync:"));
+                var operations = await kit.DatabaseConnection.Table<Operation>().ToListAsync();
+                Assert.Equal(OperationType.Update, operations.Single(o => o.ContentId == downloaded.Id).Type);
+                Assert.Equal(OperationType.Update, operations.Single(o => o.ContentId == survey.Id).Type);
+            }
+        }
     }
 
     /// <summary>Answers every call of the interface it stands for: confirmations yes, resizes the image unchanged; records the calls.</summary>

@@ -578,8 +578,9 @@ namespace Talnerex.TradeCensus.Mobile.Services
 
             question.Answer.QuestionId = question.Id;
             question.Answer.SurveyId = survey.Id;
-            // Above 1 the answer already exists online and is updated; otherwise it is created.
-            if (survey.ResubmissionCounter > 1)
+            // An answer with a CreatedOn came from the server and is updated; one made on the
+            // device is created (a back checker updates with a resubmission counter of 1).
+            if (question.Answer.CreatedOn != default(DateTime))
             {
                 await _synchronizationContext.UpdateOnlineAsync(question.Answer);
             }

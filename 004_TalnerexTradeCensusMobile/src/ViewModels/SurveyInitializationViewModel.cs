@@ -317,6 +317,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels {
             SurveyReference.ProspectId = ProspectReference.Id;
             SurveyReference.Prospect = ProspectReference;
             SurveyReference.Name = ProspectReference.Name;
+            NotifyPropertyChanged("SurveyReference");
             // Copies coordinates only when both are present, so the survey never gets half a
             // location.
             if(ProspectReference.Latitude == null || ProspectReference.Longitude == null) return;
