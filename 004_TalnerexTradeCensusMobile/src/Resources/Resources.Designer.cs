@@ -987,7 +987,7 @@ namespace Talnerex.TradeCensus.Mobile.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized formatted string similar to Make sure you are within {0} meters from the account and you don&apos;t have active fill out processes in progress..
+        ///   Looks up a localized string similar to Make sure you are close to the account and you don&apos;t have active fill out processes in progress..
         /// </summary>
         public static string SurveyInitReadjustMessage {
             get {
