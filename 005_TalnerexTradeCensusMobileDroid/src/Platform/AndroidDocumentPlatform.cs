@@ -21,6 +21,6 @@ namespace Talnerex.TradeCensus.Mobile.Droid.Platform
         /// <summary>
         /// The database file sits in the Personal folder, which belongs to the app.
         /// </summary>
-        protected override string DatabasePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Constants.DatabaseName);
+        protected override string DatabasePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Constants.DocumentDatabaseName);
     }
 }

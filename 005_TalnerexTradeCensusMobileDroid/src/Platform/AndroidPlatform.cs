@@ -27,7 +27,7 @@ namespace Talnerex.TradeCensus.Mobile.Droid.Platform
 		{
             get
             {
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Constants.DocumentDatabaseName);
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Constants.DatabaseName);
             }
         }
 

@@ -7,6 +7,7 @@ using Talnerex.TradeCensus.Mobile.Controls;
 using Talnerex.TradeCensus.Mobile.Droid.Renderers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using ImageButton = Talnerex.TradeCensus.Mobile.Controls.ImageButton;
 
 [assembly: ExportRenderer(typeof(ImageButton), typeof(ImageButtonRenderer))]
 namespace Talnerex.TradeCensus.Mobile.Droid.Renderers
