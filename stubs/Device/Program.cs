@@ -16,7 +16,7 @@ namespace TradeCensus.Device
     {
         const string Help =
 @"commands: tap <text> | type <field> <text> | select <n> | back | menu | answer <button or text>
-          maptap <lat> <lon> | location <lat> <lon> | location off | restart | quit";
+          maptap <lat> <lon> | location <lat> <lon> | location off | wait [seconds] | restart | quit";
 
         static Phone _phone;
         static readonly Dialogs _dialogs = new Dialogs();
@@ -213,7 +213,9 @@ namespace TradeCensus.Device
                     break;
                 case "menu":
                     Read();
-                    if (_screen.Flyout == null)
+                    if (_dialogs.Open)
+                        error = "a dialog is open; answer it first";
+                    else if (_screen.Flyout == null)
                         error = "this page has no menu";
                     else
                     {
@@ -223,6 +225,14 @@ namespace TradeCensus.Device
                     break;
                 case "location":
                     error = Location(rest);
+                    break;
+                case "wait":
+                    // Lets the app work on for a while (for commands piped in).
+                    var seconds = double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var s) ? s : 3;
+                    var until = DateTime.UtcNow.AddSeconds(seconds);
+                    while (DateTime.UtcNow < until)
+                        looper.RunOne(50);
+                    error = null;
                     break;
                 case "restart":
                     _phone.Restart();
