@@ -41,7 +41,8 @@ namespace TradeCensus.Device
             _activityType = droid.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             _renderers = droid.GetCustomAttributesData()
                 .Where(a => a.AttributeType == typeof(ExportRendererAttribute))
-                .ToDictionary(a => (Type)a.ConstructorArguments[1].Value, a => (Type)a.ConstructorArguments[0].Value);
+                // Written ExportRenderer(typeof(element), typeof(renderer)).
+                .ToDictionary(a => (Type)a.ConstructorArguments[0].Value, a => (Type)a.ConstructorArguments[1].Value);
         }
 
         /// <summary>Whether the app's activity is on screen.</summary>
@@ -78,7 +79,7 @@ namespace TradeCensus.Device
                 _instrumentation.CallActivityOnStop(_activity);
                 _instrumentation.CallActivityOnDestroy(_activity);
                 _activity = null;
-                Console.WriteLine("saved state: " + string.Join(", ", state.KeySet().Select(k => $"{k}={state.GetString(k)}")));
+                Console.WriteLine("saved state: " + (state.KeySet().Count == 0 ? "(none)" : string.Join(", ", state.KeySet().Select(k => $"{k}={state.GetString(k)}"))));
             }
             Program.ClearScreen();
             // A new process: no Forms application and no Android application object yet.
