@@ -30,8 +30,6 @@ namespace Talnerex.TradeCensus.Mobile.Common
             // Binds the instance already held by the plugin factory, not a new one.
             Bind<Plugin.Geolocator.Abstractions.IGeolocator>().ToConstant(Factories.PluginFactory.GeolocatorPlugin);
             Bind<Managers.IQuestionManager>().To(typeof(Managers.QuestionManager));
-            Bind<Managers.IProspectManager>().To<Managers.ProspectManager>();
-            Bind<Managers.IGeoManager>().To<Managers.GeoManager>();
             Bind<DataStores.Interfaces.IProspectDataStore>().To(typeof(DataStores.ProspectDataStore));
             Bind<Services.Interfaces.IProspectService>().To(typeof(Services.ProspectService));
             Bind<DataStores.Interfaces.IFieldDataStore>().To<DataStores.FieldDataStore>();
