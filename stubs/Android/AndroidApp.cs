@@ -8,6 +8,7 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
+using TradeCensus.Stubs.Android;
 
 namespace Android.App
 {
@@ -40,6 +41,7 @@ namespace Android.App
 
         public Application()
         {
+            DeviceFolder.MapPersonalFolder();
             Context = this;
         }
 

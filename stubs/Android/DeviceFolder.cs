@@ -16,6 +16,20 @@ namespace TradeCensus.Stubs.Android
         /// <summary>A path inside the installed app (the host's output folder).</summary>
         public static string App(params string[] parts) => Path.Combine(AppContext.BaseDirectory, Path.Combine(parts));
 
+        /// <summary>
+        /// Makes files/ the Personal folder, as Mono on Android makes the app's files folder. .NET on
+        /// Linux takes Personal from the XDG user dirs (not $HOME), so they are pointed there.
+        /// </summary>
+        public static void MapPersonalFolder()
+        {
+            var files = Combine("files");
+            var config = Combine(".config");
+            Directory.CreateDirectory(files);
+            Directory.CreateDirectory(config);
+            File.WriteAllText(Path.Combine(config, "user-dirs.dirs"), "XDG_DOCUMENTS_DIR=\"" + files + "\"\n");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+        }
+
         /// <summary>Appends one line to a log file of the device folder.</summary>
         public static void AppendLine(string file, string line)
         {
