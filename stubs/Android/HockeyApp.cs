@@ -18,7 +18,9 @@ namespace HockeyApp
 
         internal static void Write(string kind, string name, IEnumerable<string> data)
         {
-            DeviceFolder.AppendLine("analytics.log", string.Join(" ", new[] { DateTime.Now.ToString("s"), kind, name }.Concat(data)));
+            // One line per event: line breaks inside values (stack traces) are written as \n.
+            var line = string.Join(" ", new[] { DateTime.Now.ToString("s"), kind, name }.Concat(data));
+            DeviceFolder.AppendLine("analytics.log", line.Replace("\r", "").Replace("\n", "\\n"));
         }
     }
 }
