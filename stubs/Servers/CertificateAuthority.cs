@@ -14,8 +14,8 @@ sealed class CertificateAuthority
 
 	CertificateAuthority()
 	{
-		var key = RSA.Create(2048);
-		var request = new CertificateRequest("CN=TradeCensus Servers CA", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+		var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+		var request = new CertificateRequest("CN=TradeCensus Servers CA", key, HashAlgorithmName.SHA256);
 		request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
 		request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
 		request.CertificateExtensions.Add(new X509SubjectKeyIdentifierExtension(request.PublicKey, false));
@@ -34,13 +34,13 @@ sealed class CertificateAuthority
 				return cert;
 			}
 
-			var key = RSA.Create(2048);
-			var request = new CertificateRequest("CN=" + host, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+			var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+			var request = new CertificateRequest("CN=" + host, key, HashAlgorithmName.SHA256);
 			var names = new SubjectAlternativeNameBuilder();
 			names.AddDnsName(host);
 			request.CertificateExtensions.Add(names.Build());
 			request.CertificateExtensions.Add(new X509BasicConstraintsExtension(false, false, 0, false));
-			request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.KeyEncipherment, true));
+			request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature, true));
 			request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.1") }, false));
 			request.CertificateExtensions.Add(X509AuthorityKeyIdentifierExtension.CreateFromCertificate(this.ca, true, false));
 			var serial = new byte[8];

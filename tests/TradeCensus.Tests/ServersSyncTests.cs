@@ -27,6 +27,8 @@ namespace TradeCensus.Tests
         private static readonly Lazy<Server> server = new Lazy<Server>(() =>
         {
             var started = Server.Start(0, Path.Combine(Path.GetTempPath(), "servers-" + Guid.NewGuid().ToString("N")));
+            // One row per page where a query sets no size, so the downloads go through their paging paths.
+            started.Crm.PageSize = 1;
             setenv("SSL_CERT_FILE", started.CaPath, 1);
             var proxy = new WebProxy("http://127.0.0.1:" + started.Port);
             HttpClient.DefaultProxy = proxy;
@@ -202,6 +204,7 @@ namespace TradeCensus.Tests
                 Assert.Contains(server.Crm.Set("hsem_synclogs"), l => (string)l["hsem_name"] != null);
                 Assert.Empty(await platform.DatabaseConnection.Table<Talnerex.SEM.Synchronization.Operations.Operation>().ToListAsync());
 
+                // Two pages linked by @odata.nextLink.
                 Assert.Equal(new[] { "Mombasa Island", "Nairobi Central" }, (await platform.DatabaseConnection.Table<TcTerritory>().ToListAsync()).Select(t => t.Name).OrderBy(n => n));
                 // Four pages of four: the fifteen questions of the active template, none of the inactive one.
                 var questions = await platform.DatabaseConnection.Table<TcQuestion>().ToListAsync();
