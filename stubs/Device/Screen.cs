@@ -381,8 +381,8 @@ namespace TradeCensus.Device
                     {
                         var cell = group[i];
                         int groupIndex = g, inGroup = i;
-                        var number = AddItem(() => controller.NotifyRowTapped(groupIndex, inGroup, cell));
-                        Line(indent, $"{number}. {CellText(cell)}{(list.SelectedItem != null && Equals(cell.BindingContext, list.SelectedItem) ? " (selected)" : "")}");
+                        Action tap = () => controller.NotifyRowTapped(groupIndex, inGroup, cell);
+                        Row(indent, CellText(cell), tap, list.SelectedItem != null && Equals(cell.BindingContext, list.SelectedItem));
                     }
                 }
             }
@@ -392,14 +392,22 @@ namespace TradeCensus.Device
                 {
                     var cell = templated[i];
                     int index = i;
-                    var number = AddItem(() => controller.NotifyRowTapped(index, cell));
-                    Line(indent, $"{number}. {CellText(cell)}{(list.SelectedItem != null && Equals(cell.BindingContext, list.SelectedItem) ? " (selected)" : "")}");
+                    Action tap = () => controller.NotifyRowTapped(index, cell);
+                    Row(indent, CellText(cell), tap, list.SelectedItem != null && Equals(cell.BindingContext, list.SelectedItem));
                 }
             }
             if (list.Footer != null)
                 ShowHeader(list.Footer, list.FooterTemplate, indent);
             if (list.IsRefreshing)
                 Line(indent, "(refreshing...)");
+        }
+
+        /// <summary>A numbered row: selected by its number, or tapped by its text.</summary>
+        void Row(string indent, string text, Action tap, bool selected)
+        {
+            var number = AddItem(tap);
+            AddTap(text, tap);
+            Line(indent, $"{number}. {text}{(selected ? " (selected)" : "")}");
         }
 
         void ShowHeader(object header, DataTemplate template, string indent)
@@ -429,12 +437,11 @@ namespace TradeCensus.Device
                     text = Inline(view);
                 }
                 var chosen = item;
-                var number = AddItem(() =>
+                Row(indent, text, () =>
                 {
                     if (selectable != null && selectable.SelectionMode != SelectionMode.None)
                         selectable.SelectedItem = chosen;
-                });
-                Line(indent, $"{number}. {text}");
+                }, selectable?.SelectedItem != null && Equals(selectable.SelectedItem, chosen));
             }
         }
 
@@ -447,8 +454,7 @@ namespace TradeCensus.Device
                 foreach (var cell in section)
                 {
                     var tapped = cell;
-                    var number = AddItem(() => ((ITableViewController)table).Model.RowSelected(tapped));
-                    Line(indent, $"{number}. {CellText(cell)}");
+                    Row(indent, CellText(cell), () => ((ITableViewController)table).Model.RowSelected(tapped), false);
                 }
             }
         }
