@@ -44,7 +44,7 @@ namespace TradeCensus.Device
             _notificationsRead = notifications.Exists ? notifications.Length : 0;
 
             var looper = Looper.Prepare();
-            looper.Crashed = ex => Console.WriteLine($"! the app failed: {ex.GetType().Name}: {ex.Message}{Environment.NewLine}{ex.StackTrace}");
+            looper.Crashed = Failed;
             _dialogs.Subscribe();
             _phone = new Phone(_deviceDir);
 
@@ -104,11 +104,14 @@ namespace TradeCensus.Device
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"! the app failed: {ex.GetType().Name}: {ex.Message}{Environment.NewLine}{ex.StackTrace}");
+                Failed(ex);
             }
             Looper.Main.RunUntilQuiet(400, 15000);
             Print(true);
         }
+
+        /// <summary>What Android would end the app with, shown on the console instead.</summary>
+        static void Failed(Exception ex) => Console.WriteLine($"! the app failed: {ex.GetType().Name}: {ex.Message}{Environment.NewLine}{ex.StackTrace}");
 
         /// <summary>Reads the screen, lets the pages that came into view appear, and prints it.</summary>
         static void Print(bool always)
@@ -119,7 +122,7 @@ namespace TradeCensus.Device
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"! the app failed: {ex.GetType().Name}: {ex.Message}{Environment.NewLine}{ex.StackTrace}");
+                Failed(ex);
             }
         }
 
