@@ -33,6 +33,7 @@ namespace TradeCensus.Device
         Application _application;
         Activity _activity;
         GoogleMap _shownMap;
+        Xamarin.Forms.Application _watched;
 
         public Phone(string deviceDir)
         {
@@ -59,6 +60,7 @@ namespace TradeCensus.Device
             }
             _activity = (Activity)Activator.CreateInstance(_activityType);
             _instrumentation.CallActivityOnCreate(_activity, savedInstanceState);
+            Watch(Xamarin.Forms.Application.Current);
             _instrumentation.CallActivityOnStart(_activity);
             _instrumentation.CallActivityOnResume(_activity);
         }
@@ -120,30 +122,62 @@ namespace TradeCensus.Device
 
         public void Begin() => _shownMap = null;
 
-        public bool Show(View view, Screen screen, string indent)
+        /// <summary>
+        /// Makes the renderer of an element that 005 exports one for, as the platform does when the
+        /// element comes into the app's page tree; null when there is none (or it failed).
+        /// </summary>
+        IVisualElementRenderer Renderer(View view, out string failure)
         {
+            failure = null;
             var type = view.GetType();
             while (type != null && !_renderers.ContainsKey(type))
                 type = type.BaseType;
             if (type == null || _activity == null)
-                return false;
-            if (!_made.TryGetValue(view, out var renderer))
+                return null;
+            if (_made.TryGetValue(view, out var renderer))
+                return renderer;
+            try
             {
-                try
-                {
-                    var handler = _renderers[type];
-                    renderer = (IVisualElementRenderer)(handler.GetConstructor(new[] { typeof(Android.Content.Context) }) != null
-                        ? Activator.CreateInstance(handler, _activity)
-                        : Activator.CreateInstance(handler));
-                    renderer.SetElement(view);
-                }
-                catch (Exception ex)
-                {
-                    screen.Line(indent, $"! {_renderers[type].Name} failed: {ex.GetType().Name}: {ex.Message}");
-                    return true;
-                }
-                _made.Add(view, renderer);
+                var handler = _renderers[type];
+                renderer = (IVisualElementRenderer)(handler.GetConstructor(new[] { typeof(Android.Content.Context) }) != null
+                    ? Activator.CreateInstance(handler, _activity)
+                    : Activator.CreateInstance(handler));
+                renderer.SetElement(view);
             }
+            catch (Exception ex)
+            {
+                failure = $"{_renderers[type].Name} failed: {ex.GetType().Name}: {ex.Message}";
+                return null;
+            }
+            _made.Add(view, renderer);
+            return renderer;
+        }
+
+        /// <summary>Makes the renderers of the app's elements now and whenever elements join its page tree.</summary>
+        void Watch(Xamarin.Forms.Application app)
+        {
+            if (app == null || app == _watched)
+                return;
+            _watched = app;
+            app.DescendantAdded += (sender, e) => Attach(e.Element);
+            Attach(app);
+        }
+
+        void Attach(Element element)
+        {
+            if (element is View view)
+                Renderer(view, out _);
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                Attach(child);
+        }
+
+        public bool Show(View view, Screen screen, string indent)
+        {
+            var renderer = Renderer(view, out var failure);
+            if (failure != null)
+                screen.Line(indent, "! " + failure);
+            if (renderer == null)
+                return failure != null;
             var control = renderer.GetType().GetProperty("Control")?.GetValue(renderer) as AView;
             switch (control)
             {
