@@ -104,6 +104,24 @@ namespace TradeCensus.Device
             }
         }
 
+        /// <summary>The back key on the open dialog: Android cancels it (an alert gives false, the others null).</summary>
+        public void Cancel()
+        {
+            var top = Top;
+            switch (top)
+            {
+                case AlertArguments alert:
+                    Close(top, () => alert.SetResult(false));
+                    break;
+                case ActionSheetArguments sheet:
+                    Close(top, () => sheet.SetResult(null));
+                    break;
+                case PromptArguments prompt:
+                    Close(top, () => prompt.SetResult(null));
+                    break;
+            }
+        }
+
         static bool Is(string answer, string button) => button != null && string.Equals(answer.Trim(), button, StringComparison.OrdinalIgnoreCase);
 
         void Close(object dialog, Action complete)

@@ -304,12 +304,15 @@ namespace TradeCensus.Device
             return null;
         }
 
-        /// <summary>The back key: closes the dialog or menu, else the page handles it, else a pushed page is popped.</summary>
+        /// <summary>The back key: cancels the dialog or closes the menu, else the page handles it, else a pushed page is popped.</summary>
         static string Back()
         {
             Read();
             if (_dialogs.Open)
-                return "a dialog is open; answer it";
+            {
+                _dialogs.Cancel();
+                return null;
+            }
             if (_screen.Flyout != null && _screen.Flyout.IsPresented)
             {
                 _screen.Flyout.IsPresented = false;
