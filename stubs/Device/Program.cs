@@ -304,7 +304,7 @@ namespace TradeCensus.Device
             return null;
         }
 
-        /// <summary>The back key: cancels the dialog or closes the menu, else the page handles it, else a pushed page is popped.</summary>
+        /// <summary>The back key: cancels the dialog or closes the menu, else the activity passes it to the pages.</summary>
         static string Back()
         {
             Read();
@@ -316,14 +316,6 @@ namespace TradeCensus.Device
             if (_screen.Flyout != null && _screen.Flyout.IsPresented)
             {
                 _screen.Flyout.IsPresented = false;
-                return null;
-            }
-            var modals = Application.Current?.MainPage?.Navigation.ModalStack;
-            if (_phone.Running && modals?.Count > 0)
-            {
-                // As the Forms platform does with a modal page on top.
-                if (!modals[modals.Count - 1].SendBackButtonPressed())
-                    Application.Current.MainPage.Navigation.PopModalAsync();
                 return null;
             }
             return _phone.Back();

@@ -80,13 +80,6 @@ namespace TradeCensus.Device
                 screen.Lines.Add("(blank screen)");
                 return screen;
             }
-            var modals = root.Navigation.ModalStack;
-            screen.Pages.Add(root);
-            if (modals.Count > 0)
-            {
-                root = modals[modals.Count - 1];
-                screen.Pages.Add(root);
-            }
             var page = screen.Leaf(root);
             screen.ShowPage(page);
             return screen;
@@ -105,10 +98,6 @@ namespace TradeCensus.Device
                     return flyout.Detail == null ? page : Leaf(flyout.Detail);
                 case NavigationPage navigation:
                     return navigation.CurrentPage == null ? page : Leaf(navigation.CurrentPage);
-                case TabbedPage tabbed:
-                    return tabbed.CurrentPage == null ? page : Leaf(tabbed.CurrentPage);
-                case CarouselPage carousel:
-                    return carousel.CurrentPage == null ? page : Leaf(carousel.CurrentPage);
                 default:
                     return page;
             }
@@ -154,15 +143,6 @@ namespace TradeCensus.Device
             {
                 if (content.Content != null)
                     Show(content.Content, indent);
-            }
-            else if (page is TabbedPage tabbed)
-            {
-                foreach (var child in tabbed.Children)
-                {
-                    var tab = child;
-                    Line(indent, $"[tab] {tab.Title}{(tabbed.CurrentPage == tab ? " (current)" : "")}");
-                    AddTap(tab.Title, () => tabbed.CurrentPage = tab);
-                }
             }
             else if (page != null)
             {
@@ -223,11 +203,6 @@ namespace TradeCensus.Device
                     Line(indent, $"[button] {button.Text}{Off(button)}");
                     AddTap(button.Text, () => ((IButtonController)button).SendClicked());
                     return;
-                case Xamarin.Forms.ImageButton imageButton:
-                    var name = (imageButton.Source as FileImageSource)?.File ?? imageButton.AutomationId;
-                    Line(indent, $"[image button] {name}{Off(imageButton)}");
-                    AddTap(name, () => ((IButtonController)imageButton).SendClicked());
-                    return;
                 case Entry entry:
                     ShowField(indent, "entry", entry, entry.Placeholder, entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text, t => entry.Text = t);
                     return;
@@ -241,14 +216,6 @@ namespace TradeCensus.Device
                         ((ISearchBarController)search).OnSearchButtonPressed();
                     });
                     return;
-                case Switch toggle:
-                    Line(indent, $"[switch] {_lastLabel}: {(toggle.IsToggled ? "on" : "off")}{Off(toggle)}");
-                    AddTap(_lastLabel ?? "switch", () => { if (toggle.IsEnabled) toggle.IsToggled = !toggle.IsToggled; });
-                    return;
-                case CheckBox check:
-                    Line(indent, $"[{(check.IsChecked ? "x" : " ")}] {_lastLabel}{Off(check)}");
-                    AddTap(_lastLabel ?? "checkbox", () => { if (check.IsEnabled) check.IsChecked = !check.IsChecked; });
-                    return;
                 case Picker picker:
                     Line(indent, $"[picker{(string.IsNullOrEmpty(picker.Title) ? "" : " " + picker.Title)}] {(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "(none)")}{Off(picker)}");
                     for (int i = 0; i < picker.Items.Count; i++)
@@ -258,15 +225,9 @@ namespace TradeCensus.Device
                         Line(indent + "  ", $"{number}) {picker.Items[i]}");
                     }
                     return;
-                case DatePicker date:
-                    ShowField(indent, "date", date, null, date.Date.ToString(date.Format), t => date.Date = DateTime.Parse(t));
-                    return;
                 case ActivityIndicator busy:
                     if (busy.IsRunning)
                         Line(indent, "(busy...)");
-                    return;
-                case ProgressBar progress:
-                    Line(indent, $"(progress {progress.Progress:P0})");
                     return;
                 case Image image:
                     if (_tapScopes.Count > 0)
@@ -278,12 +239,6 @@ namespace TradeCensus.Device
                     return;
                 case ListView list:
                     ShowList(list, indent);
-                    return;
-                case ItemsView items:
-                    ShowItems(items, indent);
-                    return;
-                case TableView table:
-                    ShowTable(table, indent);
                     return;
                 case Grid grid:
                     foreach (var row in grid.Children.Where(c => c.IsVisible).GroupBy(Grid.GetRow).OrderBy(g => g.Key))
@@ -341,12 +296,6 @@ namespace TradeCensus.Device
             {
                 case TextCell text:
                     return string.IsNullOrEmpty(text.Detail) ? text.Text : $"{text.Text} | {text.Detail}";
-                case SwitchCell toggle:
-                    AddTap(toggle.Text, () => toggle.On = !toggle.On);
-                    return $"{toggle.Text}: {(toggle.On ? "on" : "off")}";
-                case EntryCell entry:
-                    Fields.Add(new Field { Names = new[] { entry.Label, entry.Placeholder }.Where(n => n != null).ToArray(), Type = t => entry.Text = t });
-                    return $"{entry.Label}: {entry.Text}";
                 case ViewCell view:
                     return Inline(view.View);
                 default:
@@ -369,37 +318,12 @@ namespace TradeCensus.Device
         {
             var controller = (IListViewController)list;
             var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-            if (list.Header != null)
-                ShowHeader(list.Header, list.HeaderTemplate, indent);
-            if (list.IsGroupingEnabled)
+            for (int i = 0; i < templated.Count; i++)
             {
-                for (int g = 0; g < templated.Count; g++)
-                {
-                    var group = templated.GetGroup(g);
-                    Line(indent, $"-- {CellText(group.HeaderContent)}");
-                    for (int i = 0; i < group.Count; i++)
-                    {
-                        var cell = group[i];
-                        int groupIndex = g, inGroup = i;
-                        Action tap = () => controller.NotifyRowTapped(groupIndex, inGroup, cell);
-                        Row(indent, CellText(cell), tap, list.SelectedItem != null && Equals(cell.BindingContext, list.SelectedItem));
-                    }
-                }
+                var cell = templated[i];
+                int index = i;
+                Row(indent, CellText(cell), () => controller.NotifyRowTapped(index, cell), list.SelectedItem != null && Equals(cell.BindingContext, list.SelectedItem));
             }
-            else
-            {
-                for (int i = 0; i < templated.Count; i++)
-                {
-                    var cell = templated[i];
-                    int index = i;
-                    Action tap = () => controller.NotifyRowTapped(index, cell);
-                    Row(indent, CellText(cell), tap, list.SelectedItem != null && Equals(cell.BindingContext, list.SelectedItem));
-                }
-            }
-            if (list.Footer != null)
-                ShowHeader(list.Footer, list.FooterTemplate, indent);
-            if (list.IsRefreshing)
-                Line(indent, "(refreshing...)");
         }
 
         /// <summary>A numbered row: selected by its number, or tapped by its text.</summary>
@@ -408,55 +332,6 @@ namespace TradeCensus.Device
             var number = AddItem(tap);
             AddTap(text, tap);
             Line(indent, $"{number}. {text}{(selected ? " (selected)" : "")}");
-        }
-
-        void ShowHeader(object header, DataTemplate template, string indent)
-        {
-            if (header is Element element)
-                Show(element, indent);
-            else if (template != null && template.CreateContent() is View view)
-            {
-                view.BindingContext = header;
-                Show(view, indent);
-            }
-            else
-                Line(indent, header.ToString());
-        }
-
-        void ShowItems(ItemsView items, string indent)
-        {
-            var selectable = items as SelectableItemsView;
-            foreach (var item in (items.ItemsSource as IEnumerable ?? new object[0]).Cast<object>().ToList())
-            {
-                var template = items.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, items) : items.ItemTemplate;
-                var text = item?.ToString();
-                if (template?.CreateContent() is View view)
-                {
-                    view.BindingContext = item;
-                    view.Parent = items;
-                    text = Inline(view);
-                }
-                var chosen = item;
-                Row(indent, text, () =>
-                {
-                    if (selectable != null && selectable.SelectionMode != SelectionMode.None)
-                        selectable.SelectedItem = chosen;
-                }, selectable?.SelectedItem != null && Equals(selectable.SelectedItem, chosen));
-            }
-        }
-
-        void ShowTable(TableView table, string indent)
-        {
-            foreach (var section in table.Root)
-            {
-                if (!string.IsNullOrEmpty(section.Title))
-                    Line(indent, $"-- {section.Title}");
-                foreach (var cell in section)
-                {
-                    var tapped = cell;
-                    Row(indent, CellText(cell), () => ((ITableViewController)table).Model.RowSelected(tapped), false);
-                }
-            }
         }
 
         /// <summary>Finds what <paramref name="name"/> names: exact first, then the start, then anywhere in the text.</summary>
