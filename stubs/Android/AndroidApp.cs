@@ -16,7 +16,6 @@ namespace Android.App
     public sealed class ActivityAttribute : Attribute
     {
         public string Icon { get; set; }
-        public string Label { get; set; }
         public string Theme { get; set; }
         public bool MainLauncher { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
@@ -134,10 +133,6 @@ namespace Android.App
 
         protected virtual void OnStart() => Application?.Dispatch(c => c.OnActivityStarted(this));
 
-        protected virtual void OnRestart()
-        {
-        }
-
         protected virtual void OnResume() => Application?.Dispatch(c => c.OnActivityResumed(this));
 
         protected virtual void OnPause() => Application?.Dispatch(c => c.OnActivityPaused(this));
@@ -154,7 +149,6 @@ namespace Android.App
 
         internal void PerformCreate(Bundle b) => OnCreate(b);
         internal void PerformStart() => OnStart();
-        internal void PerformRestart() => OnRestart();
         internal void PerformResume() => OnResume();
         internal void PerformPause() => OnPause();
         internal void PerformSaveInstanceState(Bundle b) => OnSaveInstanceState(b);
@@ -172,7 +166,6 @@ namespace Android.App
         public void CallApplicationOnCreate(Application app) => app.OnCreate();
         public void CallActivityOnCreate(Activity activity, Bundle icicle) => activity.PerformCreate(icicle);
         public void CallActivityOnStart(Activity activity) => activity.PerformStart();
-        public void CallActivityOnRestart(Activity activity) => activity.PerformRestart();
         public void CallActivityOnResume(Activity activity) => activity.PerformResume();
         public void CallActivityOnPause(Activity activity) => activity.PerformPause();
         public void CallActivityOnSaveInstanceState(Activity activity, Bundle outState) => activity.PerformSaveInstanceState(outState);

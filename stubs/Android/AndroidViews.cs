@@ -49,6 +49,8 @@ namespace Android.Views
             if (Context is Android.App.Activity activity)
             {
                 activity.CurrentFocus = this;
+                // A text field taking focus brings up the keyboard.
+                InputMethodManager.Instance.IsAcceptingText = this is Android.Widget.TextView;
                 return true;
             }
             return false;
@@ -62,10 +64,6 @@ namespace Android.Views
         public ViewGroup(Context context) : base(context)
         {
         }
-
-        public int ChildCount => _children.Count;
-
-        public View GetChildAt(int index) => _children[index];
 
         public void AddView(View child) => _children.Add(child);
 
@@ -114,13 +112,7 @@ namespace Android.Views.InputMethods
     {
         internal static readonly InputMethodManager Instance = new InputMethodManager();
 
-        public bool IsAcceptingText { get; private set; }
-
-        public bool ShowSoftInput(View view, int flags)
-        {
-            IsAcceptingText = true;
-            return true;
-        }
+        internal bool IsAcceptingText { get; set; }
 
         public bool HideSoftInputFromWindow(IBinder windowToken, [Android.Runtime.GeneratedEnum] HideSoftInputFlags flags)
         {

@@ -249,8 +249,6 @@ namespace Xamarin.Forms.Platform.Android
 
         public static int ToolbarResource { get; set; }
 
-        public static int TabLayoutResource { get; set; }
-
         protected void LoadApplication(Xamarin.Forms.Application application)
         {
             _application = application ?? throw new ArgumentNullException(nameof(application));

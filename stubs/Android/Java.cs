@@ -50,8 +50,6 @@ namespace Java.IO
 
         public string Path { get; }
 
-        public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-
         public override string ToString() => Path;
     }
 }
@@ -92,10 +90,6 @@ namespace Java.Util
                 return new Locale(language, country, script);
             }
         }
-
-        public string Language => _language;
-
-        public string Country => _country;
 
         /// <summary>Java's form: ll_CC, with _#Script when a script is set.</summary>
         public override string ToString()

@@ -135,7 +135,6 @@ namespace Android.Gms.Maps
     public class UiSettings : Java.Lang.Object
     {
         public bool MyLocationButtonEnabled { get; set; }
-        public bool ZoomControlsEnabled { get; set; } = true;
     }
 
     public sealed class CameraUpdate : Java.Lang.Object

@@ -40,11 +40,6 @@ namespace Plugin.Permissions
                 }
             }
         }
-
-        public bool IsGranted(string permission)
-        {
-            lock (_results) return _results.TryGetValue(permission, out var result) && result == Permission.Granted;
-        }
     }
 }
 
