@@ -35,7 +35,7 @@ namespace TradeCensus.Device
         GoogleMap _shownMap;
         Xamarin.Forms.Application _watched;
 
-        public Phone(string deviceDir)
+        public Phone()
         {
             var droid = typeof(Talnerex.TradeCensus.Mobile.Droid.MainActivity).Assembly;
             _applicationType = droid.GetTypes().Single(t => t.GetCustomAttribute<ApplicationAttribute>() != null);

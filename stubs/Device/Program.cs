@@ -46,7 +46,7 @@ namespace TradeCensus.Device
             var looper = Looper.Prepare();
             looper.Crashed = Failed;
             _dialogs.Subscribe();
-            _phone = new Phone(_deviceDir);
+            _phone = new Phone();
 
             var reader = new Thread(() =>
             {
