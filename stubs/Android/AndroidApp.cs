@@ -8,7 +8,7 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
-using TradeCensus.Stubs.Android;
+using TradeCensus.Stubs.Packages;
 
 namespace Android.App
 {
@@ -29,9 +29,6 @@ namespace Android.App
 
     public enum Result
     {
-        Canceled = 0,
-        FirstUser = 1,
-        Ok = -1,
     }
 
     public class Application : Context
@@ -101,18 +98,16 @@ namespace Android.App
 
         public Application Application { get; }
 
-        /// <summary>The view that last asked for focus in this activity.</summary>
-        public View CurrentFocus { get; internal set; }
-
-        public int ThemeResId { get; private set; }
+        /// <summary>No view takes focus on this device's text screen, so there is none.</summary>
+        public View CurrentFocus { get; }
 
         public bool IsFinishing { get; private set; }
 
         internal IBinder WindowToken { get; } = new Binder();
 
+        /// <summary>Themes are not drawn on this device's text screen.</summary>
         public void SetTheme(int resid)
         {
-            ThemeResId = resid;
         }
 
         public void Finish()
@@ -154,7 +149,6 @@ namespace Android.App
         internal void PerformSaveInstanceState(Bundle b) => OnSaveInstanceState(b);
         internal void PerformStop() => OnStop();
         internal void PerformDestroy() => OnDestroy();
-        internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
     }
 
     /// <summary>
@@ -171,6 +165,5 @@ namespace Android.App
         public void CallActivityOnSaveInstanceState(Activity activity, Bundle outState) => activity.PerformSaveInstanceState(outState);
         public void CallActivityOnStop(Activity activity) => activity.PerformStop();
         public void CallActivityOnDestroy(Activity activity) => activity.PerformDestroy();
-        public void CallActivityOnActivityResult(Activity activity, int requestCode, Result resultCode, Intent data) => activity.PerformActivityResult(requestCode, resultCode, data);
     }
 }

@@ -13,7 +13,7 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Views.InputMethods;
-using TradeCensus.Stubs.Android;
+using TradeCensus.Stubs.Packages;
 
 namespace Android.Content
 {
@@ -70,7 +70,6 @@ namespace Android.Content
         ISharedPreferencesEditor Clear();
         bool Commit();
         ISharedPreferencesEditor PutString(string key, string value);
-        ISharedPreferencesEditor Remove(string key);
     }
 
     /// <summary>
@@ -164,12 +163,6 @@ namespace Android.Content
                 return this;
             }
 
-            public ISharedPreferencesEditor Remove(string key)
-            {
-                _changes[key] = null;
-                return this;
-            }
-
             public bool Commit()
             {
                 var done = _preferences.Apply(_clear, _changes);
@@ -199,36 +192,27 @@ namespace Android.Content.PM
 {
     public enum Permission
     {
-        Denied = -1,
-        Granted = 0,
     }
 
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1,
     }
 
     public enum LaunchMode
     {
-        Multiple = 0,
         SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3,
     }
 
     [Flags]
     public enum PackageInfoFlags
     {
-        Activities = 1,
     }
 
     public class PackageInfo : Java.Lang.Object
     {
         public string PackageName { get; internal set; }
         public string VersionName { get; internal set; }
-        public int VersionCode { get; internal set; }
     }
 
     /// <summary>Knows the one installed package, from the AndroidManifest.xml shipped beside the app.</summary>
@@ -248,7 +232,6 @@ namespace Android.Content.PM
                     {
                         PackageName = (string)root.Attribute("package"),
                         VersionName = (string)root.Attribute(AndroidNs + "versionName"),
-                        VersionCode = (int?)root.Attribute(AndroidNs + "versionCode") ?? 0,
                     };
                 }
                 return _manifest;
@@ -319,7 +302,7 @@ namespace Android.Content.Res
                 {
                     throw new NotFoundException(file);
                 }
-                return new GradientDrawable { Shape = (string)root.Attribute(XNamespace.Get("http://schemas.android.com/apk/res/android") + "shape") ?? "rectangle" };
+                return new GradientDrawable();
             }
             var bytes = File.ReadAllBytes(file);
             return new BitmapDrawable(this, BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length));

@@ -1,7 +1,6 @@
 // Stands in for Mono.Android's Android.Graphics and Android.Graphics.Drawables: bitmaps are
 // decoded and encoded with the managed StbImageSharp/StbImageWriteSharp codecs.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using StbImageSharp;
 using StbImageWriteSharp;
@@ -58,15 +57,7 @@ namespace Android.Graphics
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
-            var writer = new ImageWriter();
-            if (format == CompressFormat.Png)
-            {
-                writer.WritePng(Pixels, Width, Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
-            }
-            else
-            {
-                writer.WriteJpg(Pixels, Width, Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream, quality);
-            }
+            new ImageWriter().WriteJpg(Pixels, Width, Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream, quality);
             return true;
         }
 
@@ -79,8 +70,6 @@ namespace Android.Graphics
             }
 
             public static CompressFormat Jpeg { get; } = new CompressFormat();
-
-            public static CompressFormat Png { get; } = new CompressFormat();
         }
     }
 
@@ -107,20 +96,10 @@ namespace Android.Graphics
     {
         readonly int _argb;
 
-        public Color(int argb)
-        {
-            _argb = argb;
-        }
-
         public Color(byte r, byte g, byte b, byte a)
         {
             _argb = a << 24 | r << 16 | g << 8 | b;
         }
-
-        public byte A => (byte)(_argb >> 24);
-        public byte R => (byte)(_argb >> 16);
-        public byte G => (byte)(_argb >> 8);
-        public byte B => (byte)_argb;
 
         public static implicit operator int(Color color) => color._argb;
     }
@@ -136,37 +115,22 @@ namespace Android.Graphics.Drawables
     {
         public BitmapDrawable(Android.Content.Res.Resources res, Bitmap bitmap)
         {
-            Bitmap = bitmap;
         }
-
-        public Bitmap Bitmap { get; }
     }
 
-    /// <summary>A shape filled with one colour.</summary>
+    /// <summary>A shape; colours are not drawn on this device's text screen.</summary>
     public class GradientDrawable : Drawable
     {
-        public string Shape { get; set; } = "rectangle";
-
-        public Color Color { get; private set; }
-
         public void SetColor(int argb)
         {
-            Color = new Color(argb);
         }
     }
 
-    /// <summary>Drawables by view state; the first entry whose states all hold is shown.</summary>
+    /// <summary>Drawables by view state; states are not drawn on this device's text screen.</summary>
     public class StateListDrawable : Drawable
     {
-        readonly List<KeyValuePair<int[], Drawable>> _states = new List<KeyValuePair<int[], Drawable>>();
-
         public void AddState(int[] stateSet, Drawable drawable)
         {
-            _states.Add(new KeyValuePair<int[], Drawable>(stateSet, drawable));
         }
-
-        public int StateCount => _states.Count;
-
-        public Drawable GetStateDrawable(int index) => _states[index].Value;
     }
 }

@@ -2,7 +2,7 @@
 // the framework ids of Android.Resource.
 using System;
 using System.Collections.Generic;
-using TradeCensus.Stubs.Android;
+using TradeCensus.Stubs.Packages;
 
 namespace Android.OS
 {
@@ -46,8 +46,6 @@ namespace Android.Runtime
     public enum JniHandleOwnership
     {
         DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2,
     }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]

@@ -43,18 +43,6 @@ namespace Android.Views
             Click?.Invoke(this, EventArgs.Empty);
             return Click != null;
         }
-
-        public bool RequestFocus()
-        {
-            if (Context is Android.App.Activity activity)
-            {
-                activity.CurrentFocus = this;
-                // A text field taking focus brings up the keyboard.
-                InputMethodManager.Instance.IsAcceptingText = this is Android.Widget.TextView;
-                return true;
-            }
-            return false;
-        }
     }
 
     public class ViewGroup : View
@@ -69,19 +57,12 @@ namespace Android.Views
 
         public void RemoveView(View child) => _children.Remove(child);
 
+        /// <summary>A view's size; sizes are not laid out on this device's text screen.</summary>
         public class LayoutParams : Java.Lang.Object
         {
-            public const int MatchParent = -1;
-            public const int WrapContent = -2;
-
             public LayoutParams(int width, int height)
             {
-                Width = width;
-                Height = height;
             }
-
-            public int Width { get; set; }
-            public int Height { get; set; }
         }
     }
 }
@@ -90,11 +71,7 @@ namespace Android.Views.InputMethods
 {
     public enum ImeAction
     {
-        ImeNull = 0,
-        None = 1,
         Go = 2,
-        Search = 3,
-        Send = 4,
         Next = 5,
         Done = 6,
     }
@@ -102,24 +79,14 @@ namespace Android.Views.InputMethods
     [Flags]
     public enum HideSoftInputFlags
     {
-        None = 0,
-        ImplicitOnly = 1,
-        NotAlways = 2,
     }
 
-    /// <summary>The soft keyboard: shown while a text field is being edited.</summary>
+    /// <summary>The soft keyboard; this device types without one, so it is never shown.</summary>
     public class InputMethodManager : Java.Lang.Object
     {
         internal static readonly InputMethodManager Instance = new InputMethodManager();
 
-        internal bool IsAcceptingText { get; set; }
-
-        public bool HideSoftInputFromWindow(IBinder windowToken, [Android.Runtime.GeneratedEnum] HideSoftInputFlags flags)
-        {
-            var wasShown = IsAcceptingText;
-            IsAcceptingText = false;
-            return wasShown;
-        }
+        public bool HideSoftInputFromWindow(IBinder windowToken, [Android.Runtime.GeneratedEnum] HideSoftInputFlags flags) => false;
     }
 }
 
@@ -154,14 +121,7 @@ namespace Android.Widget
         }
     }
 
-    public class ImageView : View
-    {
-        public ImageView(Context context) : base(context)
-        {
-        }
-    }
-
-    public class ImageButton : ImageView
+    public class ImageButton : View
     {
         public ImageButton(Context context) : base(context)
         {

@@ -1,6 +1,5 @@
 // Stands in for Xamarin.Forms.Platform.Android (the Android part of Xamarin.Forms 5): Forms.Init
-// with the platform services, FormsAppCompatActivity, ExportRendererAttribute and
-// Platform.CreateRendererWithContext.
+// with the platform services, FormsAppCompatActivity and ExportRendererAttribute.
 //
 // Main thread: Forms.Init remembers the SynchronizationContext of the thread that calls it. When a
 // host installed one there (a dispatcher it pumps), BeginInvokeOnMainThread and timers post to
@@ -25,10 +24,6 @@ namespace Xamarin.Forms
     public sealed class ExportRendererAttribute : HandlerAttribute
     {
         public ExportRendererAttribute(Type handler, Type target) : base(handler, target)
-        {
-        }
-
-        public ExportRendererAttribute(Type handler, Type target, Type[] supportedVisuals) : base(handler, target, supportedVisuals)
         {
         }
     }
@@ -255,11 +250,6 @@ namespace Xamarin.Forms.Platform.Android
             Xamarin.Forms.Application.SetCurrentApplication(application);
         }
 
-        protected override void OnCreate(Bundle savedInstanceState)
-        {
-            base.OnCreate(savedInstanceState);
-        }
-
         protected override void OnStart()
         {
             base.OnStart();
@@ -288,11 +278,6 @@ namespace Xamarin.Forms.Platform.Android
                 _paused = true;
                 _application?.SendSleep();
             }
-        }
-
-        protected override void OnActivityResult(int requestCode, global::Android.App.Result resultCode, Intent data)
-        {
-            base.OnActivityResult(requestCode, resultCode, data);
         }
 
         public override void OnBackPressed()

@@ -1,6 +1,5 @@
 // Stands in for the renderer bases of Xamarin.Forms.Platform.Android that 005 derives from:
-// VisualElementRenderer, ViewRenderer, EditorRenderer, CellRenderer/ViewCellRenderer, and the
-// Platform.CreateRendererWithContext a host uses to make and attach the renderer of an element.
+// VisualElementRenderer, ViewRenderer, EditorRenderer and CellRenderer/ViewCellRenderer.
 using System;
 using System.ComponentModel;
 using Android.Content;
@@ -12,12 +11,8 @@ using AView = Android.Views.View;
 
 namespace Xamarin.Forms.Platform.Android
 {
-    public interface IVisualElementRenderer : IRegisterable, IDisposable
+    public interface IVisualElementRenderer : IRegisterable
     {
-        VisualElement Element { get; }
-
-        AView View { get; }
-
         void SetElement(VisualElement element);
     }
 
@@ -43,12 +38,6 @@ namespace Xamarin.Forms.Platform.Android
 
         public TElement Element { get; private set; }
 
-        VisualElement IVisualElementRenderer.Element => Element;
-
-        AView IVisualElementRenderer.View => this;
-
-        public event EventHandler<ElementChangedEventArgs<TElement>> ElementChanged;
-
         void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);
 
         public void SetElement(TElement element)
@@ -68,20 +57,10 @@ namespace Xamarin.Forms.Platform.Android
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
         {
-            ElementChanged?.Invoke(this, e);
         }
 
         protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && Element != null)
-            {
-                Element.PropertyChanged -= OnElementPropertyChanged;
-            }
-            base.Dispose(disposing);
         }
     }
 
@@ -112,22 +91,7 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    /// <summary>Renders elements that have no renderer of their own.</summary>
-    public class DefaultRenderer : VisualElementRenderer<VisualElement>
-    {
-        public DefaultRenderer(Context context) : base(context)
-        {
-        }
-    }
-
-    public class FormsEditTextBase : EditText
-    {
-        public FormsEditTextBase(Context context) : base(context)
-        {
-        }
-    }
-
-    public class FormsEditText : FormsEditTextBase
+    public class FormsEditText : EditText
     {
         public FormsEditText(Context context) : base(context)
         {
@@ -184,50 +148,16 @@ namespace Xamarin.Forms.Platform.Android
         protected override FormsEditText CreateNativeControl() => new FormsEditText(Context);
     }
 
+    /// <summary>
+    /// The renderer of list cells. This device shows list items from the Forms cells themselves,
+    /// so no native cell view is made.
+    /// </summary>
     public class CellRenderer : IRegisterable
     {
-        public Cell Cell { get; private set; }
-
-        /// <summary>The native view of a list cell.</summary>
-        public AView GetCell(Cell item, AView convertView, ViewGroup parent, Context context)
-        {
-            Cell = item;
-            return GetCellCore(item, convertView, parent, context);
-        }
-
-        protected virtual AView GetCellCore(Cell item, AView convertView, ViewGroup parent, Context context)
-        {
-            return new FrameLayout(context);
-        }
     }
 
-    /// <summary>A view cell's native view: a container holding the renderer of the cell's view.</summary>
     public class ViewCellRenderer : CellRenderer
     {
-        protected override AView GetCellCore(Cell item, AView convertView, ViewGroup parent, Context context)
-        {
-            var container = new FrameLayout(context);
-            var view = ((ViewCell)item).View;
-            if (view != null)
-            {
-                container.AddView(Platform.CreateRendererWithContext(view, context).View);
-            }
-            return container;
-        }
-    }
-
-    public static class Platform
-    {
-        /// <summary>Makes the registered renderer of an element (a default one when none is) and attaches the element.</summary>
-        public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, Context context)
-        {
-            var handlerType = Registrar.Registered.GetHandlerTypeForObject(element);
-            var renderer = handlerType != null && typeof(IVisualElementRenderer).IsAssignableFrom(handlerType)
-                ? Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, context)
-                : new DefaultRenderer(context);
-            renderer.SetElement(element);
-            return renderer;
-        }
     }
 
     public static class ColorExtensions

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
-using TradeCensus.Stubs.Android;
+using TradeCensus.Stubs.Packages;
 
 namespace HockeyApp
 {

@@ -1,21 +1,12 @@
 // Stands in for Mono.Android's Java.Lang.Object, Java.IO.File and Java.Util.Locale.
 using System;
 using System.Globalization;
-using Android.Runtime;
 
 namespace Java.Lang
 {
     /// <summary>Base of every bound Java type; here there is no Java peer to release.</summary>
     public class Object : IDisposable
     {
-        public Object()
-        {
-        }
-
-        protected Object(IntPtr handle, JniHandleOwnership transfer)
-        {
-        }
-
         public void Dispose()
         {
             Dispose(true);

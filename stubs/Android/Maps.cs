@@ -15,45 +15,33 @@ namespace Xamarin
 {
     public static class FormsMaps
     {
-        public static bool IsInitialized { get; private set; }
-
+        /// <summary>The maps here need no setting up (no map service, no saved map state).</summary>
         public static void Init(Android.App.Activity activity, Bundle bundle)
         {
-            Xamarin.Forms.Maps.Android.MapRenderer.Bundle = bundle;
-            IsInitialized = true;
         }
     }
 }
 
 namespace Xamarin.Forms.Maps.Android
 {
-    /// <summary>Shows a Forms map in a MapView and moves the camera to the regions the map asks for.</summary>
+    /// <summary>Shows a Forms map in a MapView and moves the camera to the region the map starts at.</summary>
     public class MapRenderer : ViewRenderer<Map, MapView>, IOnMapReadyCallback
     {
-        const string MoveMessageName = "MapMoveToRegion";
-
         public MapRenderer(Context context) : base(context)
         {
         }
-
-        internal static Bundle Bundle { get; set; }
 
         protected GoogleMap NativeMap { get; private set; }
 
         protected override void OnElementChanged(ElementChangedEventArgs<Map> e)
         {
             base.OnElementChanged(e);
-            if (e.OldElement != null)
-            {
-                MessagingCenter.Unsubscribe<Map, MapSpan>(this, MoveMessageName);
-            }
             if (e.NewElement != null)
             {
                 if (Control == null)
                 {
                     SetNativeControl(new MapView(Context));
                 }
-                MessagingCenter.Subscribe<Map, MapSpan>(this, MoveMessageName, (map, span) => MoveToRegion(span), e.NewElement);
                 Control.GetMapAsync(this);
             }
         }
@@ -64,16 +52,12 @@ namespace Xamarin.Forms.Maps.Android
             OnMapReady(map);
         }
 
-        /// <summary>Shows the map's pins and its last asked-for region.</summary>
+        /// <summary>Shows the map's asked-for region.</summary>
         protected virtual void OnMapReady(GoogleMap map)
         {
             if (map == null)
             {
                 return;
-            }
-            foreach (var pin in Element.Pins)
-            {
-                map.AddMarker(new MarkerOptions().SetPosition(new LatLng(pin.Position.Latitude, pin.Position.Longitude)).SetTitle(pin.Label));
             }
             MoveToRegion(Element.LastMoveToRegion);
         }
@@ -86,7 +70,6 @@ namespace Xamarin.Forms.Maps.Android
             }
             var zoom = (float)Math.Log(360.0 / Math.Max(span.LongitudeDegrees, 1e-9), 2);
             NativeMap.MoveCamera(CameraUpdateFactory.NewLatLngZoom(new LatLng(span.Center.Latitude, span.Center.Longitude), zoom));
-            Element?.SetVisibleRegion(span);
         }
     }
 }
@@ -176,7 +159,7 @@ namespace Android.Gms.Maps
 
         public Marker AddMarker(MarkerOptions options)
         {
-            var marker = new Marker(options.Position, options.Title, options.Snippet);
+            var marker = new Marker(options.Position, options.Title);
             _markers.Add(marker);
             return marker;
         }
@@ -201,7 +184,7 @@ namespace Android.Gms.Maps
         }
 
 #pragma warning disable CS0618
-        void RaiseCameraChange() => CameraChange?.Invoke(this, new CameraChangeEventArgs(CameraPosition));
+        void RaiseCameraChange() => CameraChange?.Invoke(this, new CameraChangeEventArgs());
 #pragma warning restore CS0618
 
         public class MapClickEventArgs : EventArgs
@@ -216,12 +199,6 @@ namespace Android.Gms.Maps
 
         public class CameraChangeEventArgs : EventArgs
         {
-            public CameraChangeEventArgs(CameraPosition position)
-            {
-                Position = position;
-            }
-
-            public CameraPosition Position { get; }
         }
     }
 }
@@ -256,12 +233,6 @@ namespace Android.Gms.Maps.Model
 
     public sealed class BitmapDescriptor : Java.Lang.Object
     {
-        internal BitmapDescriptor(int resourceId)
-        {
-            ResourceId = resourceId;
-        }
-
-        internal int ResourceId { get; }
     }
 
     public static class BitmapDescriptorFactory
@@ -272,7 +243,7 @@ namespace Android.Gms.Maps.Model
             {
                 throw new Java.Lang.IllegalStateException("IBitmapDescriptorFactory is not initialized");
             }
-            return new BitmapDescriptor(resourceId);
+            return new BitmapDescriptor();
         }
     }
 
@@ -280,26 +251,23 @@ namespace Android.Gms.Maps.Model
     {
         public LatLng Position { get; private set; }
         public string Title { get; private set; }
-        public string Snippet { get; private set; }
-        public BitmapDescriptor Icon { get; private set; }
 
         public MarkerOptions SetPosition(LatLng latlng) { Position = latlng; return this; }
         public MarkerOptions SetTitle(string title) { Title = title; return this; }
-        public MarkerOptions SetSnippet(string snippet) { Snippet = snippet; return this; }
-        public MarkerOptions SetIcon(BitmapDescriptor icon) { Icon = icon; return this; }
+        // Snippets and icons are not drawn on this device's text screen.
+        public MarkerOptions SetSnippet(string snippet) => this;
+        public MarkerOptions SetIcon(BitmapDescriptor icon) => this;
     }
 
     public sealed class Marker : Java.Lang.Object
     {
-        internal Marker(LatLng position, string title, string snippet)
+        internal Marker(LatLng position, string title)
         {
             Position = position;
             Title = title;
-            Snippet = snippet;
         }
 
         public LatLng Position { get; }
         public string Title { get; }
-        public string Snippet { get; }
     }
 }

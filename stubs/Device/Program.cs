@@ -34,12 +34,6 @@ namespace TradeCensus.Device
             Environment.SetEnvironmentVariable("TRADECENSUS_DEVICE_DIR", _deviceDir);
             foreach (var folder in new[] { "files", "prefs", "Download", "camera", "outbox" })
                 Directory.CreateDirectory(Path.Combine(_deviceDir, folder));
-            // The app's private folder is what .NET calls Personal and LocalApplicationData: on Linux
-            // $XDG_DOCUMENTS_DIR (else $HOME/Documents) and $XDG_DATA_HOME (else $HOME/.local/share).
-            var files = Path.Combine(_deviceDir, "files");
-            Environment.SetEnvironmentVariable("HOME", files);
-            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", files);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", files);
             var notifications = new FileInfo(Path.Combine(_deviceDir, "notifications.log"));
             _notificationsRead = notifications.Exists ? notifications.Length : 0;
 

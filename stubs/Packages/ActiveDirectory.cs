@@ -27,12 +27,9 @@ namespace Microsoft.IdentityModel.Clients.ActiveDirectory
     /// <summary>A sign-in failure.</summary>
     public class AdalException : Exception
     {
-        public AdalException(string errorCode, string message) : base(message)
+        public AdalException(string message) : base(message)
         {
-            ErrorCode = errorCode;
         }
-
-        public string ErrorCode { get; }
     }
 
     /// <summary>The authority and resource a protected resource names in its challenge.</summary>
@@ -74,15 +71,12 @@ namespace Microsoft.IdentityModel.Clients.ActiveDirectory
     /// <summary>The token issued for a resource.</summary>
     public class AuthenticationResult
     {
-        public AuthenticationResult(string accessToken, DateTimeOffset expiresOn)
+        public AuthenticationResult(string accessToken)
         {
             AccessToken = accessToken;
-            ExpiresOn = expiresOn;
         }
 
         public string AccessToken { get; }
-
-        public DateTimeOffset ExpiresOn { get; }
     }
 
     /// <summary>A token kept in the cache.</summary>
@@ -155,18 +149,14 @@ namespace Microsoft.IdentityModel.Clients.ActiveDirectory
     {
         private static readonly TimeSpan TokenLifetime = TimeSpan.FromHours(1);
 
-        public AuthenticationContext(string authority) : this(authority, TokenCache.DefaultShared)
-        {
-        }
-
-        public AuthenticationContext(string authority, TokenCache tokenCache)
+        public AuthenticationContext(string authority)
         {
             if (string.IsNullOrWhiteSpace(authority))
             {
                 throw new ArgumentNullException(nameof(authority));
             }
             Authority = authority;
-            TokenCache = tokenCache;
+            TokenCache = TokenCache.DefaultShared;
         }
 
         public string Authority { get; }
@@ -183,7 +173,7 @@ namespace Microsoft.IdentityModel.Clients.ActiveDirectory
             var cached = items.FirstOrDefault(i => i.Authority == Authority && i.Resource == resource && i.ExpiresOn > DateTimeOffset.Now);
             if (cached != null)
             {
-                return new AuthenticationResult(cached.AccessToken, cached.ExpiresOn);
+                return new AuthenticationResult(cached.AccessToken);
             }
 
             var account = items.Select(i => i.DisplayableId).FirstOrDefault() ?? await AskAccountAsync().ConfigureAwait(false);
@@ -197,16 +187,16 @@ namespace Microsoft.IdentityModel.Clients.ActiveDirectory
                 ExpiresOn = DateTimeOffset.Now.Add(TokenLifetime)
             };
             TokenCache.Store(item);
-            return new AuthenticationResult(item.AccessToken, item.ExpiresOn);
+            return new AuthenticationResult(item.AccessToken);
         }
 
         private static async Task<string> AskAccountAsync()
         {
-            var page = Application.Current?.MainPage ?? throw new AdalException("authentication_ui_failed", "No page is shown to sign in on.");
+            var page = Application.Current?.MainPage ?? throw new AdalException("No page is shown to sign in on.");
             var account = await Device.InvokeOnMainThreadAsync(() => page.DisplayPromptAsync("Sign in", "Account name", "Sign in", "Cancel", "user@domain", -1, Keyboard.Email, string.Empty)).ConfigureAwait(false);
             if (string.IsNullOrWhiteSpace(account))
             {
-                throw new AdalException("authentication_canceled", "User canceled authentication");
+                throw new AdalException("User canceled authentication");
             }
             return account.Trim();
         }

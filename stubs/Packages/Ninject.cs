@@ -27,9 +27,7 @@ namespace Ninject
     {
         IBindingToSyntax<T> Bind<T>();
 
-        IBindingToSyntax<object> Bind(params Type[] services);
-
-        void Load(IEnumerable<INinjectModule> modules);
+        IBindingToSyntax<object> Bind(Type service);
     }
 
     /// <summary>The standard kernel, loading the given modules.</summary>
@@ -40,11 +38,6 @@ namespace Ninject
         private readonly object _lock = new object();
 
         public StandardKernel(params INinjectModule[] modules)
-        {
-            Load(modules);
-        }
-
-        public void Load(IEnumerable<INinjectModule> modules)
         {
             foreach (var module in modules)
             {
@@ -57,14 +50,9 @@ namespace Ninject
             return new BindingBuilder<T>(AddBinding(typeof(T)));
         }
 
-        public IBindingToSyntax<object> Bind(params Type[] services)
+        public IBindingToSyntax<object> Bind(Type service)
         {
-            var binding = AddBinding(services[0]);
-            foreach (var service in services.Skip(1))
-            {
-                _bindings[service] = binding;
-            }
-            return new BindingBuilder<object>(binding);
+            return new BindingBuilder<object>(AddBinding(service));
         }
 
         private Binding AddBinding(Type service)
@@ -97,7 +85,7 @@ namespace Ninject
                 }
 
                 var instance = binding.Method != null
-                    ? binding.Method(new Context(this))
+                    ? binding.Method(new Context())
                     : Activate(binding, parameters);
                 if (binding.Singleton)
                 {
@@ -178,11 +166,6 @@ namespace Ninject
         {
             return (T)root.Resolve(typeof(T), parameters);
         }
-
-        public static object Get(this IResolutionRoot root, Type service, params IParameter[] parameters)
-        {
-            return root.Resolve(service, parameters);
-        }
     }
 
     /// <summary>What a service is bound to, its scope and the property values it gets.</summary>
@@ -242,12 +225,6 @@ namespace Ninject
 
     internal class Context : IContext
     {
-        public Context(IKernel kernel)
-        {
-            Kernel = kernel;
-        }
-
-        public IKernel Kernel { get; }
     }
 }
 
@@ -256,7 +233,6 @@ namespace Ninject.Activation
     /// <summary>The context a ToMethod binding is called with.</summary>
     public interface IContext
     {
-        IKernel Kernel { get; }
     }
 }
 
@@ -315,9 +291,9 @@ namespace Ninject.Modules
             return Kernel.Bind<T>();
         }
 
-        public IBindingToSyntax<object> Bind(params Type[] services)
+        public IBindingToSyntax<object> Bind(Type service)
         {
-            return Kernel.Bind(services);
+            return Kernel.Bind(service);
         }
     }
 }
@@ -327,9 +303,6 @@ namespace Ninject.Parameters
     /// <summary>A value handed to the activation of a service.</summary>
     public interface IParameter
     {
-        string Name { get; }
-
-        object Value { get; }
     }
 
     /// <summary>A value for the constructor parameter of that name.</summary>

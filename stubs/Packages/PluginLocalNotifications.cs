@@ -1,6 +1,5 @@
 // Stand-in for the Xam.Plugins.Notifier package: a shown notification is a line "<title>: <body>"
 // appended to $TRADECENSUS_DEVICE_DIR/notifications.log, which the Device prints on its screen.
-using System.IO;
 using TradeCensus.Stubs.Packages;
 
 namespace Plugin.LocalNotifications.Abstractions
@@ -24,15 +23,9 @@ namespace Plugin.LocalNotifications
 
     internal class DeviceNotifications : ILocalNotifications
     {
-        private static readonly object Lock = new object();
-
         public void Show(string title, string body, int id = 0)
         {
-            lock (Lock)
-            {
-                Directory.CreateDirectory(DeviceFolder.Root);
-                File.AppendAllText(DeviceFolder.Combine("notifications.log"), $"{title}: {body}\n");
-            }
+            DeviceFolder.AppendLine("notifications.log", $"{title}: {body}");
         }
     }
 }

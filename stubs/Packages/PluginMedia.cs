@@ -15,17 +15,14 @@ namespace Plugin.Media.Abstractions
     /// <summary>Which camera to open.</summary>
     public enum CameraDevice
     {
-        Rear,
-        Front
+        Rear
     }
 
     /// <summary>The size a photo is scaled to.</summary>
     public enum PhotoSize
     {
-        Small,
         Medium,
-        Large,
-        Full
+        Large
     }
 
     /// <summary>How a photo is taken and stored.</summary>
@@ -33,17 +30,17 @@ namespace Plugin.Media.Abstractions
     {
         public bool? AllowCropping { get; set; }
 
-        public int CompressionQuality { get; set; } = 100;
+        public int CompressionQuality { get; set; }
 
         public CameraDevice DefaultCamera { get; set; }
 
-        public PhotoSize PhotoSize { get; set; } = PhotoSize.Full;
+        public PhotoSize PhotoSize { get; set; }
 
         public bool SaveToAlbum { get; set; }
     }
 
     /// <summary>A photo that was taken.</summary>
-    public class MediaFile : IDisposable
+    public class MediaFile
     {
         public MediaFile(string path)
         {
@@ -55,10 +52,6 @@ namespace Plugin.Media.Abstractions
         public Stream GetStream()
         {
             return File.OpenRead(Path);
-        }
-
-        public void Dispose()
-        {
         }
     }
 

@@ -1,10 +1,6 @@
 // Stand-in for the Xamarin.Forms.Maps package (the shared part; the Android renderer is in the Android
-// stand-in): the Map view with its region and pins, Pin, PinType, Position, MapSpan and Distance. As in the
-// real package, MoveToRegion keeps the region and sends it to the renderer as the "MapMoveToRegion" message,
-// and the renderer reports what it shows through SetVisibleRegion.
+// stand-in): the Map view with the region it starts at, Pin, PinType, Position and MapSpan.
 using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
 
 namespace Xamarin.Forms.Maps
 {
@@ -12,8 +8,6 @@ namespace Xamarin.Forms.Maps
     public class Map : View
     {
         public static readonly BindableProperty IsShowingUserProperty = BindableProperty.Create(nameof(IsShowingUser), typeof(bool), typeof(Map), default(bool));
-
-        private readonly ObservableCollection<Pin> _pins = new ObservableCollection<Pin>();
 
         public Map() : this(new MapSpan(new Position(41.890202, 12.492049), 0.1, 0.1))
         {
@@ -31,44 +25,14 @@ namespace Xamarin.Forms.Maps
             set { SetValue(IsShowingUserProperty, value); }
         }
 
-        public IList<Pin> Pins => _pins;
-
-        /// <summary>The region last asked for through the constructor or MoveToRegion.</summary>
-        public MapSpan LastMoveToRegion { get; private set; }
-
-        /// <summary>The region the renderer shows.</summary>
-        public MapSpan VisibleRegion { get; private set; }
-
-        public void MoveToRegion(MapSpan mapSpan)
-        {
-            if (mapSpan == null)
-            {
-                throw new ArgumentNullException(nameof(mapSpan));
-            }
-            LastMoveToRegion = mapSpan;
-            MessagingCenter.Send(this, "MapMoveToRegion", mapSpan);
-        }
-
-        /// <summary>Called by the renderer when the shown region changes.</summary>
-        public void SetVisibleRegion(MapSpan value)
-        {
-            if (VisibleRegion == value)
-            {
-                return;
-            }
-            OnPropertyChanging(nameof(VisibleRegion));
-            VisibleRegion = value;
-            OnPropertyChanged(nameof(VisibleRegion));
-        }
+        /// <summary>The region asked for through the constructor.</summary>
+        public MapSpan LastMoveToRegion { get; }
     }
 
     /// <summary>The kind of a pin.</summary>
     public enum PinType
     {
-        Generic,
-        Place,
-        SavedPin,
-        SearchResult
+        Place
     }
 
     /// <summary>A pin on the map.</summary>
@@ -113,28 +77,7 @@ namespace Xamarin.Forms.Maps
         public double Longitude { get; }
     }
 
-    /// <summary>A length on the earth.</summary>
-    public struct Distance
-    {
-        private const double MetersPerMile = 1609.344;
-
-        public Distance(double meters)
-        {
-            Meters = meters;
-        }
-
-        public double Meters { get; }
-
-        public double Kilometers => Meters / 1000;
-
-        public static Distance FromMeters(double meters) => new Distance(meters);
-
-        public static Distance FromKilometers(double kilometers) => new Distance(kilometers * 1000);
-
-        public static Distance FromMiles(double miles) => new Distance(miles * MetersPerMile);
-    }
-
-    /// <summary>A region of the map: its centre and its height and width in degrees.</summary>
+    /// <summary>A region of the map: its centre and its width in degrees.</summary>
     public sealed class MapSpan
     {
         private const double EarthCircumferenceKm = 6371 * 2 * Math.PI;
@@ -143,21 +86,11 @@ namespace Xamarin.Forms.Maps
         public MapSpan(Position center, double latitudeDegrees, double longitudeDegrees)
         {
             Center = center;
-            LatitudeDegrees = Math.Min(Math.Max(latitudeDegrees, MinimumRangeDegrees), 90.0);
             LongitudeDegrees = Math.Min(Math.Max(longitudeDegrees, MinimumRangeDegrees), 180.0);
         }
 
         public Position Center { get; }
 
-        public double LatitudeDegrees { get; }
-
         public double LongitudeDegrees { get; }
-
-        /// <summary>The region around a centre that reaches the radius in each direction.</summary>
-        public static MapSpan FromCenterAndRadius(Position center, Distance radius)
-        {
-            var latitudeCircumferenceKm = EarthCircumferenceKm * Math.Cos(center.Latitude * Math.PI / 180.0);
-            return new MapSpan(center, 2 * radius.Kilometers / EarthCircumferenceKm * 360, 2 * radius.Kilometers / latitudeCircumferenceKm * 360);
-        }
     }
 }
