@@ -6,15 +6,15 @@ using Android.Content;
 
 namespace Microsoft.IdentityModel.Clients.ActiveDirectory
 {
-    /// <summary>The activity the sign-in is shown over.</summary>
+    /// <summary>
+    /// The activity the sign-in is shown over. Sign-in here is asked on the device screen, so the
+    /// activity is not kept.
+    /// </summary>
     public class PlatformParameters : IPlatformParameters
     {
         public PlatformParameters(Activity callerActivity)
         {
-            CallerActivity = callerActivity;
         }
-
-        public Activity CallerActivity { get; }
     }
 
     public static class AuthenticationAgentContinuationHelper

@@ -1,7 +1,6 @@
 // Stands in for Mono.Android's Android.Views, Android.Views.InputMethods, Android.Text and
 // Android.Widget: the views 005's renderers build, with their click and editor-action events.
 using System;
-using System.Collections.Generic;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics.Drawables;
@@ -47,15 +46,9 @@ namespace Android.Views
 
     public class ViewGroup : View
     {
-        readonly List<View> _children = new List<View>();
-
         public ViewGroup(Context context) : base(context)
         {
         }
-
-        public void AddView(View child) => _children.Add(child);
-
-        public void RemoveView(View child) => _children.Remove(child);
 
         /// <summary>A view's size; sizes are not laid out on this device's text screen.</summary>
         public class LayoutParams : Java.Lang.Object

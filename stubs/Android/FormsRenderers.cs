@@ -18,15 +18,12 @@ namespace Xamarin.Forms.Platform.Android
 
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
+        public ElementChangedEventArgs(TElement newElement)
         {
-            OldElement = oldElement;
             NewElement = newElement;
         }
 
         public TElement NewElement { get; }
-
-        public TElement OldElement { get; }
     }
 
     /// <summary>A native view group bound to one Forms element; it follows the element's property changes.</summary>
@@ -52,7 +49,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 element.PropertyChanged += OnElementPropertyChanged;
             }
-            OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
+            OnElementChanged(new ElementChangedEventArgs<TElement>(element));
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
@@ -82,12 +79,7 @@ namespace Xamarin.Forms.Platform.Android
 
         protected void SetNativeControl(TNativeView control)
         {
-            if (Control != null)
-            {
-                RemoveView(Control);
-            }
             Control = control;
-            AddView(control);
         }
     }
 
