@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Ninject;
+using Talnerex.SEM.Synchronization;
+using Talnerex.SEM.Synchronization.Platform;
+using Talnerex.TradeCensus.Mobile.Common;
+using Talnerex.SEM.Synchronization.Users;
+using Talnerex.TradeCensus.Mobile;
+using Android.App;
+using Android.Runtime;
+using Talnerex.TradeCensus.Mobile.Droid;
+using Talnerex.TradeCensus.Mobile.Views;
+using Xamarin.Forms;
+using Application = Xamarin.Forms.Application;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+namespace TradeCensus.Tests
+{
+    /// <summary>
+    /// The phone for the views tests: a fresh device folder, the app started as MainActivity starts it
+    /// (App with the Android platform module), pages shown the way the platform shows them (enabled,
+    /// then appearing), alerts recorded and accepted, sign-in prompts answered with the account.
+    /// </summary>
+    internal sealed class ViewsPhone : IDisposable
+    {
+        private readonly List<Page> _appeared = new List<Page>();
+
+        public ViewsPhone(string account = "enumerator@tradecensus.example")
+        {
+            Account = account;
+            Dir = Path.Combine(Path.GetTempPath(), "views-" + Guid.NewGuid().ToString("N"));
+            // .NET on Linux takes $HOME/Documents as Personal, the app's private folder.
+            Directory.CreateDirectory(Path.Combine(Dir, "files", "Documents"));
+            Environment.SetEnvironmentVariable("TRADECENSUS_DEVICE_DIR", Dir);
+            Environment.SetEnvironmentVariable("HOME", Path.Combine(Dir, "files"));
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) =>
+            {
+                lock (Alerts)
+                    Alerts.Add(args.Title + ": " + args.Message);
+                args.SetResult(Confirm);
+            });
+            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, args) => args.SetResult(Account));
+        }
+
+        public string Dir { get; }
+
+        public string Account { get; set; }
+
+        /// <summary>The button an alert is answered with: OK/Yes, or Cancel/No.</summary>
+        public bool Confirm { get; set; } = true;
+
+        public List<string> Alerts { get; } = new List<string>();
+
+        /// <summary>Starts the app as Android does: the application, then MainActivity, which loads a new App.</summary>
+        public App Start()
+        {
+            new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
+            Application.Current = null;
+            var activity = new MainActivity();
+            new Instrumentation().CallActivityOnCreate(activity, null);
+            new Instrumentation().CallActivityOnStart(activity);
+            return (App)Application.Current;
+        }
+
+        /// <summary>Shows the screen until a page of type T is on it, and returns that page.</summary>
+        public async Task<T> Until<T>(Func<T, bool> condition = null, int seconds = 60) where T : Page
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                var screen = Show();
+                var page = screen.OfType<T>().FirstOrDefault(p => condition == null || condition(p));
+                if (page != null)
+                    return page;
+                if (DateTime.UtcNow > end)
+                    throw new TimeoutException($"no {typeof(T).Name}; on screen: {string.Join(", ", screen.Select(p => p.GetType().Name))}; alerts: {string.Join(" | ", Alerts)}");
+                await Task.Delay(50);
+            }
+        }
+
+        public static async Task Until(Func<bool> condition, int seconds = 60)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                    throw new TimeoutException();
+                await Task.Delay(50);
+            }
+        }
+
+        private List<Page> Show()
+        {
+            var screen = Visible(Application.Current?.MainPage).ToList();
+            foreach (var gone in _appeared.Where(p => !screen.Contains(p)).ToList())
+            {
+                _appeared.Remove(gone);
+                gone.SendDisappearing();
+            }
+            foreach (var page in screen.Where(p => !_appeared.Contains(p)).ToList())
+            {
+                page.IsPlatformEnabled = true;
+                _appeared.Add(page);
+                page.SendAppearing();
+            }
+            return screen;
+        }
+
+        private static IEnumerable<Page> Visible(Page page)
+        {
+            if (page == null)
+                yield break;
+            yield return page;
+            var children = page is MasterDetailPage master ? new[] { master.Flyout, master.Detail }
+                : page is NavigationPage navigation ? new[] { navigation.CurrentPage } : new Page[0];
+            foreach (var child in children.SelectMany(Visible))
+                yield return child;
+        }
+
+        public void Dispose()
+        {
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+            MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
+        }
+    }
+
+    [Collection("Views")]
+    public class ViewsAppTests
+    {
+        [Fact]
+        public async Task AppOpensLoginThenSynchronizationThenTheMenuAsTheStoredStateSays()
+        {
+            using (var phone = new ViewsPhone())
+            {
+                // The pages are only opened here, not shown, so the synchronization page does not start a sync.
+                var app = phone.Start();
+                await ViewsPhone.Until(() => app.MainPage != null);
+                Assert.IsType<LoginPage>(((NavigationPage)app.MainPage).RootPage);
+
+                // An organization was chosen: user details are stored and the app's tables made, no sync has finished yet.
+                await App.Container.Get<ISynchronizationContext>().RegisterTables();
+                var platform = App.Container.Get<ISynchronizationPlatform>();
+                await platform.DatabaseConnection.CreateTableAsync<UserDetails>();
+                await platform.DatabaseConnection.InsertAsync(new UserDetails { Id = Guid.NewGuid(), FullName = "Enumerator" });
+                app = phone.Start();
+                await ViewsPhone.Until(() => app.MainPage != null);
+                Assert.IsType<SynchronizationPage>(app.MainPage);
+
+                platform.ConfigurationService.SetConfiguration("LastSynchronized", DateTime.UtcNow.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                app = phone.Start();
+                await ViewsPhone.Until(() => app.MainPage != null);
+                Assert.IsType<MainPage>(((NavigationPage)((MasterDetailView)app.MainPage).Detail).RootPage);
+            }
+        }
+    }
+}
