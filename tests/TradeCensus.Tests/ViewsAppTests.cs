@@ -12,7 +12,11 @@ using Talnerex.TradeCensus.Mobile;
 using Android.App;
 using Android.Runtime;
 using Talnerex.TradeCensus.Mobile.Droid;
+using Talnerex.TradeCensus.Mobile.ViewModels;
 using Talnerex.TradeCensus.Mobile.Views;
+using Talnerex.TradeCensus.Mobile.Views.Main;
+using Talnerex.SEM.Platform;
+using Resources = Talnerex.TradeCensus.Mobile.Resources.Resources;
 using Xamarin.Forms;
 using Application = Xamarin.Forms.Application;
 using Xamarin.Forms.Internals;
@@ -32,6 +36,9 @@ namespace TradeCensus.Tests
         public ViewsPhone(string account = "enumerator@tradecensus.example")
         {
             Account = account;
+            // The app's continuations run on the thread pool, as without a main looper, not on the test
+            // runner's few threads.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             Dir = Path.Combine(Path.GetTempPath(), "views-" + Guid.NewGuid().ToString("N"));
             // .NET on Linux takes $HOME/Documents as Personal, the app's private folder.
             Directory.CreateDirectory(Path.Combine(Dir, "files", "Documents"));
@@ -121,6 +128,22 @@ namespace TradeCensus.Tests
                 yield return child;
         }
 
+        /// <summary>
+        /// A new user's way in: internal (or external) on the login page, the seeded organization, the
+        /// first synchronization, until the menu and the home page are on screen.
+        /// </summary>
+        public async Task<MasterDetailView> SignInAsync(bool external = false)
+        {
+            var servers = ServersHost.Server;
+            Start();
+            var login = await Until<LoginPage>();
+            (external ? login.ViewModel.ExternalUserCommand : login.ViewModel.InternalUserCommand).Execute(null);
+            var select = await Until<SelectOrganizationView>(p => p.ViewModel.Organizations != null);
+            select.ViewModel.SelectedOrganization = select.ViewModel.Organizations.First();
+            select.ViewModel.SelectOrganizationCommand.Execute(null);
+            return await Until<MasterDetailView>(seconds: 120);
+        }
+
         public void Dispose()
         {
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
@@ -154,6 +177,133 @@ namespace TradeCensus.Tests
                 app = phone.Start();
                 await ViewsPhone.Until(() => app.MainPage != null);
                 Assert.IsType<MainPage>(((NavigationPage)((MasterDetailView)app.MainPage).Detail).RootPage);
+            }
+        }
+    }
+}
+
+namespace TradeCensus.Tests
+{
+    [Collection("Views")]
+    public class ViewsJobTests
+    {
+        private static MenuViewModel Menu(MasterDetailView master) => ((MenuPage)master.Flyout).ViewModel;
+
+        [Fact]
+        public async Task NewInternalUserSelectsTheOrganizationAndTheFirstSyncOpensHome()
+        {
+            using (var phone = new ViewsPhone())
+            {
+                await phone.SignInAsync();
+                Assert.Contains(phone.Alerts, a => a.EndsWith(Resources.SuccessfulSyncMessage));
+                var home = await phone.Until<MainPage>(p => p.ViewModel.IsInitialized);
+                Assert.False(home.ViewModel.HasNoInitialRequiredData);
+                Assert.Equal("Trade Census", App.Container.Get<IConfigurationService>().GetConfiguration("Organization"));
+            }
+        }
+
+        [Fact]
+        public async Task ExternalUserSignsInToAnOrganizationOfTheSurveyApi()
+        {
+            using (var phone = new ViewsPhone("external@tradecensus.example"))
+            {
+                await phone.SignInAsync(external: true);
+                Assert.Equal("External", App.Container.Get<IConfigurationService>().GetConfiguration(Constants.EnumeratorTypeKey));
+                await phone.Until<MainPage>(p => p.ViewModel.IsInitialized);
+            }
+        }
+
+        [Fact]
+        public async Task HomeCountsTheSurveysAndSaysWhatIsNotImplemented()
+        {
+            using (var phone = new ViewsPhone())
+            {
+                await phone.SignInAsync();
+                var home = await phone.Until<MainPage>(p => p.ViewModel.IsInitialized);
+                await ViewsPhone.Until(() => home.ViewModel.ReworkSurveyCounter == 1);
+                Assert.Equal(0, home.ViewModel.DraftSurveyCounter);
+                Assert.Equal(0, home.ViewModel.NumberOfSurveysToSync);
+                Assert.True(home.ViewModel.HasProspects);
+
+                home.ViewModel.OpenSubmittedSurveysCommand.Execute(null);
+                await ViewsPhone.Until(() => phone.Alerts.Any(a => a.Contains("Submitted surveys")));
+            }
+        }
+
+        [Fact]
+        public async Task MenuShowsUserOrganizationLastSyncTheItemsOfThePageAndLogout()
+        {
+            using (var phone = new ViewsPhone())
+            {
+                var master = await phone.SignInAsync();
+                var menu = Menu(master);
+                await ViewsPhone.Until(() => menu.Username == "Logged in as: Esther Enumerator" && menu.MenuItems.Count == 1);
+                Assert.Equal("Trade Census", menu.OrganizationName);
+                Assert.StartsWith("Last sync: ", menu.LastSynchronized);
+                Assert.Equal(typeof(SynchronizationPage), menu.MenuItems.Single().PageType);
+                Assert.Equal(Resources.SliderMenuLogout, menu.BottomMenuItems.Single().Text);
+
+                (await phone.Until<MainPage>()).ViewModel.OpenDraftSurveysCommand.Execute(null);
+                await phone.Until<DraftSurveyPage>();
+                await ViewsPhone.Until(() => menu.MenuItems.Any(i => i.PageType == typeof(MainPage)));
+            }
+        }
+
+        [Fact]
+        public async Task FourTapsOnTheMenuTitleExportTheDatabasesAndFiles()
+        {
+            using (var phone = new ViewsPhone())
+            {
+                var menu = Menu(await phone.SignInAsync());
+                for (var tap = 0; tap < 3; tap++)
+                    menu.ExportCommand.Execute(null);
+                Assert.False(Directory.Exists(Path.Combine(phone.Dir, "Download")));
+
+                menu.ExportCommand.Execute(null);
+                await ViewsPhone.Until(() => phone.Alerts.Any(a => a.StartsWith("Database exported")));
+                var export = Directory.GetDirectories(Path.Combine(phone.Dir, "Download")).Single();
+                Assert.Contains(Directory.GetFiles(export), f => Path.GetFileName(f).StartsWith("TradeCensus"));
+            }
+        }
+
+        [Fact]
+        public async Task AccomplishmentsShowTheUsersCountsAndRatios()
+        {
+            using (var phone = new ViewsPhone())
+            {
+                await phone.SignInAsync();
+                (await phone.Until<MainPage>()).ViewModel.OpenAccomplishmentsCommand.Execute(null);
+                var page = await phone.Until<AccomplishmentsPage>(p => p.ViewModel.ShowRequiredOutletsAndRatio);
+                Assert.Equal(9, page.ViewModel.ApprovedSurveyCount);
+                Assert.Equal(1, page.ViewModel.RejectedSurveyCount);
+                Assert.Equal(2, page.ViewModel.PendingApprovalSurveyCount);
+                Assert.Equal(90, page.ViewModel.QualityRatio);
+                Assert.Equal(3, page.ViewModel.RequiredOutlets);
+            }
+        }
+
+        [Fact]
+        public async Task LogoutResetsTheDeviceAndTheNextUserGetsTheirOwnJobs()
+        {
+            using (var phone = new ViewsPhone())
+            {
+                var master = await phone.SignInAsync();
+                await ViewsPhone.Until(() => Menu(master).BottomMenuItems.Count == 1);
+                var logout = Menu(master).BottomMenuItems.Single();
+                logout.Command.Execute(logout.CommandParameter);
+                await phone.Until<LoginPage>();
+                Assert.Contains(phone.Alerts, a => a.StartsWith(Resources.LogoutCommandConfirmationTitle));
+                Assert.False(App.Container.Get<IConfigurationService>().HasConfiguration("Organization"));
+                Assert.Empty(App.Container.Get<ISynchronizationContext>().Jobs);
+
+                phone.Account = "backchecker@tradecensus.example";
+                var login = await phone.Until<LoginPage>();
+                login.ViewModel.InternalUserCommand.Execute(null);
+                var select = await phone.Until<SelectOrganizationView>(p => p.ViewModel.Organizations != null);
+                select.ViewModel.SelectedOrganization = select.ViewModel.Organizations.First();
+                select.ViewModel.SelectOrganizationCommand.Execute(null);
+                await phone.Until<MasterDetailView>(seconds: 120);
+                await phone.Until<MainPage>(p => p.ViewModel.IsBackChecker);
             }
         }
     }

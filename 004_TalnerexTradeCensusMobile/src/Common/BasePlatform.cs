@@ -101,13 +101,13 @@ namespace Talnerex.TradeCensus.Mobile.Common
         }
 
         /// <summary>
-        /// Requires an open connection, or it throws. Clearing the field makes the next
-        /// DatabaseConnection access reopen it.
+        /// Requires an open connection, or it throws. Closing through the connection pool drops the
+        /// pooled connection, so the next DatabaseConnection access, and every other holder of a
+        /// connection to this file, reopens it.
         /// </summary>
         protected void CloseDatabaseConnection()
         {
-            _asyncConnection.GetConnection().Close();
-            _asyncConnection.GetConnection().Dispose();
+            _asyncConnection.CloseAsync().Wait();
             _asyncConnection = null;
             // Forces finalizers to run so the closed connection releases the database file before
             // it is deleted or replaced.
