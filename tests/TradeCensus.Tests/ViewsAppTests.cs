@@ -8,6 +8,7 @@ using Talnerex.SEM.Synchronization;
 using Talnerex.SEM.Synchronization.Platform;
 using Talnerex.TradeCensus.Mobile.Common;
 using Talnerex.SEM.Synchronization.Users;
+using Talnerex.SEM.Synchronization.Versioning;
 using Talnerex.TradeCensus.Mobile;
 using Android.App;
 using Android.Runtime;
@@ -283,6 +284,49 @@ namespace TradeCensus.Tests
         }
 
         [Fact]
+        public async Task StartAfterAnUpgradeAppliesTheDatabaseUpdatesOnce()
+        {
+            using (var phone = new ViewsPhone())
+            {
+                var servers = ServersHost.Server;
+                await ViewsPhone.Until(() => phone.Start().MainPage != null);
+
+                // Data of an older build (before 1.1.0, so its user is signed out too) that lacks an update.
+                var database = App.Container.Get<ISynchronizationPlatform>().DatabaseConnection;
+                await database.ExecuteAsync("DELETE FROM DbUpdate");
+                await database.ExecuteAsync("DROP TABLE IF EXISTS PictureSyncItem");
+                await App.Container.Get<IVersioningService>().SetVersionAsync("1.0.0");
+                var app = phone.Start();
+                await ViewsPhone.Until(() => app.MainPage != null);
+                Assert.Equal(1, await database.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM sqlite_master WHERE name = 'PictureSyncItem'"));
+
+                await database.ExecuteAsync("DROP TABLE PictureSyncItem");
+                app = phone.Start();
+                await ViewsPhone.Until(() => app.MainPage != null);
+                Assert.Equal(0, await database.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM sqlite_master WHERE name = 'PictureSyncItem'"));
+            }
+        }
+
+        [Fact]
+        public async Task LaterSyncFromHomeUploadsTheQueueAndSendsTheSyncLog()
+        {
+            using (var phone = new ViewsPhone())
+            {
+                var master = await phone.SignInAsync();
+                var logs = ServersHost.Server.Crm.Set("hsem_synclogs").Count;
+                // The first sync ends by queuing the recalculated accomplishment; this sync uploads it.
+                var database = App.Container.Get<ISynchronizationPlatform>().DatabaseConnection;
+                var queued = await database.QueryScalarsAsync<string>("SELECT Id FROM Operation");
+                Assert.NotEmpty(queued);
+                (await phone.Until<MainPage>(p => p.ViewModel.IsInitialized)).ViewModel.SyncCommand.Execute(null);
+                await phone.Until<SynchronizationPage>();
+                await phone.Until<MasterDetailView>(p => p != master, 120);
+                Assert.True(ServersHost.Server.Crm.Set("hsem_synclogs").Count > logs);
+                Assert.Empty((await database.QueryScalarsAsync<string>("SELECT Id FROM Operation")).Intersect(queued));
+            }
+        }
+
+        [Fact]
         public async Task LogoutResetsTheDeviceAndTheNextUserGetsTheirOwnJobs()
         {
             using (var phone = new ViewsPhone())
@@ -290,6 +334,15 @@ namespace TradeCensus.Tests
                 var master = await phone.SignInAsync();
                 await ViewsPhone.Until(() => Menu(master).BottomMenuItems.Count == 1);
                 var logout = Menu(master).BottomMenuItems.Single();
+
+                // Answering No keeps the user in.
+                phone.Confirm = false;
+                logout.Command.Execute(logout.CommandParameter);
+                await phone.Until<LogoutPage>();
+                await phone.Until<MasterDetailView>(p => p != master);
+                Assert.True(App.Container.Get<IConfigurationService>().HasConfiguration("Organization"));
+
+                phone.Confirm = true;
                 logout.Command.Execute(logout.CommandParameter);
                 await phone.Until<LoginPage>();
                 Assert.Contains(phone.Alerts, a => a.StartsWith(Resources.LogoutCommandConfirmationTitle));
