@@ -41,10 +41,7 @@ namespace TradeCensus.Tests
             // runner's few threads.
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             Dir = Path.Combine(Path.GetTempPath(), "views-" + Guid.NewGuid().ToString("N"));
-            // .NET on Linux takes $HOME/Documents as Personal, the app's private folder.
-            Directory.CreateDirectory(Path.Combine(Dir, "files", "Documents"));
             Environment.SetEnvironmentVariable("TRADECENSUS_DEVICE_DIR", Dir);
-            Environment.SetEnvironmentVariable("HOME", Path.Combine(Dir, "files"));
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) =>
             {
                 lock (Alerts)
@@ -289,14 +286,15 @@ namespace TradeCensus.Tests
             using (var phone = new ViewsPhone())
             {
                 var servers = ServersHost.Server;
-                await ViewsPhone.Until(() => phone.Start().MainPage != null);
+                var app = phone.Start();
+                await ViewsPhone.Until(() => app.MainPage != null);
 
                 // Data of an older build (before 1.1.0, so its user is signed out too) that lacks an update.
                 var database = App.Container.Get<ISynchronizationPlatform>().DatabaseConnection;
                 await database.ExecuteAsync("DELETE FROM DbUpdate");
                 await database.ExecuteAsync("DROP TABLE IF EXISTS PictureSyncItem");
                 await App.Container.Get<IVersioningService>().SetVersionAsync("1.0.0");
-                var app = phone.Start();
+                app = phone.Start();
                 await ViewsPhone.Until(() => app.MainPage != null);
                 Assert.Equal(1, await database.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM sqlite_master WHERE name = 'PictureSyncItem'"));
 
