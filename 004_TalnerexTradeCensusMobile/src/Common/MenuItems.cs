@@ -56,7 +56,7 @@ namespace Talnerex.TradeCensus.Mobile.Common
 
         public MainMenuItem ReworkSurveyOverview => new MainMenuItem
         {
-            Text = Resources.Resources.MainMenuReworkSurveys,
+            Text = Resources.Resources.SliderMenuReworkSurvey,
             PageType = typeof(Views.ReworkSurveyPage),
             Icon = ImagePathHelper.GetImagePath(Constants.ReworkSurveyMenu),
             NavigationBarColor = (Color)_application.Resources[Constants.MainAqua],
@@ -65,7 +65,7 @@ namespace Talnerex.TradeCensus.Mobile.Common
 
         public MainMenuItem DraftSurveyOverview => new MainMenuItem
         {
-            Text = Resources.Resources.MainMenuDraftSurveys,
+            Text = Resources.Resources.SliderMenuDraftSurvey,
             PageType = typeof(Views.DraftSurveyPage),
             Icon = ImagePathHelper.GetImagePath(Constants.DraftSurveyMenu),
             NavigationBarColor = (Color)_application.Resources[Constants.MainAqua],
@@ -74,7 +74,7 @@ namespace Talnerex.TradeCensus.Mobile.Common
 
         public MainMenuItem Accomplishments => new MainMenuItem
         {
-            Text = Resources.Resources.AccomplishmentsPageTitle,
+            Text = Resources.Resources.MainMenuAccomplishments,
             PageType = typeof(Views.AccomplishmentsPage),
             Icon = ImagePathHelper.GetImagePath(Constants.AccomplishmentsMenu),
             NavigationBarColor = (Color)_application.Resources[Constants.MainAqua],
