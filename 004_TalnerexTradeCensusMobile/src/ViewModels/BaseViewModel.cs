@@ -137,7 +137,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
         /// </summary>
         protected virtual void Load()
         {
-            AnalyticsService?.TrackPageView(GetType().Name);
+            AnalyticsService.TrackPageView(GetType().Name);
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
 
         protected void TrackException(Exception exception)
         {
-            AnalyticsService?.TrackException(exception);
+            AnalyticsService.TrackException(exception);
         }
 
         protected async Task CheckInitialSyncHasAllData()
@@ -171,7 +171,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
         }
 
         /// <summary>
-        /// Copies the databases and stored files to the device's Downloads folder; the platform
+        /// Copies the database and the stored files to the device's Downloads folder; the platform
         /// shows where.
         /// </summary>
         protected async Task ExportDatabase()
