@@ -130,7 +130,7 @@ namespace TradeCensus.Tests
         /// A new user's way in: internal (or external) on the login page, the seeded organization, the
         /// first synchronization, until the menu and the home page are on screen.
         /// </summary>
-        public async Task<MasterDetailView> SignInAsync(bool external = false)
+        public async Task<MasterDetailView> SignInAsync(bool external = false, int seconds = 120)
         {
             var servers = ServersHost.Server;
             Start();
@@ -139,7 +139,7 @@ namespace TradeCensus.Tests
             var select = await Until<SelectOrganizationView>(p => p.ViewModel.Organizations != null);
             select.ViewModel.SelectedOrganization = select.ViewModel.Organizations.First();
             select.ViewModel.SelectOrganizationCommand.Execute(null);
-            return await Until<MasterDetailView>(seconds: 120);
+            return await Until<MasterDetailView>(seconds: seconds);
         }
 
         public void Dispose()
@@ -208,6 +208,17 @@ namespace TradeCensus.Tests
                 await phone.SignInAsync(external: true);
                 Assert.Equal("External", App.Container.Get<IConfigurationService>().GetConfiguration(Constants.EnumeratorTypeKey));
                 await phone.Until<MainPage>(p => p.ViewModel.IsInitialized);
+            }
+        }
+
+        [Fact]
+        public async Task UserTheServerRefusesStaysOnTheOrganizationChoiceWithTheMessage()
+        {
+            using (var phone = new ViewsPhone("noroles@tradecensus.example"))
+            {
+                await Assert.ThrowsAsync<TimeoutException>(() => phone.SignInAsync(seconds: 5));
+                Assert.Single(phone.Alerts);
+                Assert.IsType<SelectOrganizationView>(((NavigationPage)Application.Current.MainPage).CurrentPage);
             }
         }
 
