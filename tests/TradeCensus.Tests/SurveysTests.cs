@@ -216,6 +216,11 @@ namespace TradeCensus.Tests
                 Assert.Equal(new[] { "New draft", "Old draft" }, drafts.DraftSurveys.Select(s => s.Name));
                 Assert.True(drafts.DraftSurveys.Last().IsLastEntry && drafts.MessageOnDraftSurveysAvailable);
 
+                // Reloaded after the drafts are gone, the list says it has none.
+                await kit.DatabaseConnection.Table<Survey>().DeleteAsync(s => s.StatusCode == SurveyStatus.Draft);
+                drafts.LoadView();
+                await SurveysKit.Until(() => drafts.MessageOnNoDraftSurvey && !drafts.MessageOnDraftSurveysAvailable);
+
                 var rework = kit.Get<ReworkSurveyPageViewModel>();
                 await SurveysKit.Until(() => rework.ReworkSurveys.Count == 1);
                 Assert.Equal(75, rework.ReworkSurveys.Single().Comments.Length);

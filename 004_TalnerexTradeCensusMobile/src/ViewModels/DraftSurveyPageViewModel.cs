@@ -138,11 +138,11 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
 
             // Because the list is sorted newest first, LastOrDefault is the oldest survey; it is
             // flagged IsLastEntry so the list item can render as the final row. On an empty result
-            // nothing is flagged and DraftSurveyAvailable stays as it was.
+            // nothing is flagged and the no-survey message shows.
             Survey entry = DraftSurveys.LastOrDefault();
+            DraftSurveyAvailable = entry != null;
             if (entry != null)
             {
-                DraftSurveyAvailable = true;
                 entry.IsLastEntry = true;
             }
         }
@@ -234,9 +234,9 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
 
             // The oldest rework survey is flagged as the last row, the same as on the draft list.
             Survey entry = ReworkSurveys.LastOrDefault();
+            ReworkSurveyAvailable = entry != null;
             if (entry != null)
             {
-                ReworkSurveyAvailable = true;
                 entry.IsLastEntry = true;
             }
         }
