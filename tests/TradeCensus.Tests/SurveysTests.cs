@@ -255,7 +255,7 @@ namespace TradeCensus.Tests
         }
 
         [Fact]
-        public async Task BackCheckSubmitUpdatesTheDownloadedAnswer()
+        public async Task BackCheckSubmitUpdatesTheDownloadedAnswerAndLeavesThePendingQueue()
         {
             using (var kit = await SurveysKit.StartAsync(TradeCensusRole.BackChecker))
             {
@@ -270,7 +270,9 @@ namespace TradeCensus.Tests
                 await SurveysKit.Until(() => kit.NavigationCalls.Calls.Contains("PopToRootAsync:"));
                 var operations = await kit.DatabaseConnection.Table<Operation>().ToListAsync();
                 Assert.Equal(OperationType.Update, operations.Single(o => o.ContentId == downloaded.Id).Type);
-                Assert.Equal(OperationType.Update, operations.Single(o => o.ContentId == survey.Id).Type);
+                var surveyUpdate = operations.Single(o => o.ContentId == survey.Id);
+                Assert.Equal(OperationType.Update, surveyUpdate.Type);
+                Assert.Equal(BackCheckStatus.Draft, Newtonsoft.Json.JsonConvert.DeserializeObject<Survey>(surveyUpdate.Content).BackCheckStatus);
             }
         }
     }

@@ -402,6 +402,10 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
                 var questions = SurveyQuestions.ToList();
                 var subQuestions = questions.Where(q => q.AnswerType == SurveyAnswerType.ComboScreen)
                     .SelectMany(GetComboQuestions).Where(q => q.Answer.IntegerAnswerString != null).ToList();
+                // A submitted back check leaves the Pending queue on the server as well (the home
+                // page moves it to Draft only locally).
+                if (IsBackChecker)
+                    Survey.BackCheckStatus = Models.Enums.Survey.BackCheckStatusCode.Draft;
                 await _surveyService.SubmitSurveyAsync(Survey, questions, subQuestions);
                 await UserDialogService.AlertAsync(Resources.Resources.SurveySubmittedDedicationMessage, Resources.Resources.SurveySubmittedMessage);
                 await Navigation.PopToRootAsync();
