@@ -116,9 +116,12 @@ namespace Talnerex.TradeCensus.Mobile.Services
         /// <returns> A <see cref="Task"/> object.</returns>
         public async Task RecalculateAccomplishmentsForUserAsync()
         {
-            // The result of GetAccomplishmentsForCurrentUser is used without a null check, so a
-            // user with no accomplishment record makes the next line throw NullReferenceException.
+            // A user with no accomplishment record has nothing to recalculate.
             var accomplishment = await this.GetAccomplishmentsForCurrentUser();
+            if (accomplishment == null)
+            {
+                return;
+            }
             // The coverage ratio is the only field recalculated; it is written back through the
             // synchronization context.
             accomplishment.CoverageRatio = await this._prospectService.CalculateCoverageRatio();

@@ -386,8 +386,8 @@ namespace Talnerex.TradeCensus.Mobile.Services
             survey.StatusCode = Models.Enums.Survey.StatusCode.Submitted;
 
             var accomplishment = await _accomplishmentService.GetAccomplishmentsForCurrentUser();
-            // The accomplishment returned must not be null, because its Id is read straight away.
-            survey.AccomplishmentId = accomplishment.Id;
+            // A user with no accomplishment record submits the survey without one.
+            survey.AccomplishmentId = accomplishment?.Id;
 
             // The survey is stored locally as Submitted before anything goes online, so the local
             // copy keeps the status even if the online step fails.
