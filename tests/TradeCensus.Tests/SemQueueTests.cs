@@ -13,14 +13,19 @@ using Xunit;
 
 namespace TradeCensus.Tests
 {
-    /// <summary>A synchronization platform over a real SQLite file in a temp folder.</summary>
+    /// <summary>
+    /// A synchronization platform over a real SQLite file in a temp folder; its token is the given
+    /// account (the Servers' token format), or one named after the resource's host.
+    /// </summary>
     internal sealed class SemPlatform : ISynchronizationPlatform, IConfigurationService, IAuthenticationService, IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "sem-" + Guid.NewGuid().ToString("N"));
         private readonly Dictionary<string, string> settings = new Dictionary<string, string>();
+        private readonly string account;
 
-        public SemPlatform()
+        public SemPlatform(string account = null)
         {
+            this.account = account;
             Directory.CreateDirectory(folder);
             DatabaseConnection = new SQLiteAsyncConnection(Path.Combine(folder, "sem.db3"));
         }
@@ -37,7 +42,7 @@ namespace TradeCensus.Tests
         public object GetConfiguration(string key) => settings.TryGetValue(key, out var v) ? v : null;
         public void SetConfiguration(string key, string value) => settings[key] = value;
         public void Clear() => settings.Clear();
-        public Task<string> GetAccessTokenAsync(Uri resource) => Task.FromResult("token-for-" + resource.Host);
+        public Task<string> GetAccessTokenAsync(Uri resource) => Task.FromResult(account ?? "token-for-" + resource.Host);
         public Task LogoutAsync() => Task.CompletedTask;
         public Task LogoutOldAdalAsync() => Task.CompletedTask;
 

@@ -42,43 +42,6 @@ namespace TradeCensus.Tests
         private static extern int setenv(string name, string value, int overwrite);
     }
 
-    /// <summary>A synchronization platform over a temp SQLite file whose token is the signed-in account.</summary>
-    internal sealed class ServersPlatform : ISynchronizationPlatform, IConfigurationService, IAuthenticationService, IDisposable
-    {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "servers-sync-" + Guid.NewGuid().ToString("N"));
-        private readonly Dictionary<string, string> settings = new Dictionary<string, string>();
-        private readonly string account;
-
-        public ServersPlatform(string account)
-        {
-            this.account = account;
-            Directory.CreateDirectory(folder);
-            DatabaseConnection = new SQLiteAsyncConnection(Path.Combine(folder, "sync.db3"));
-        }
-
-        public SQLiteAsyncConnection DatabaseConnection { get; }
-        public IAuthenticationService AuthenticationService => this;
-        public ILogger Logger { get; } = new Logger();
-        public IConfigurationService ConfigurationService => this;
-        public string Version => "1.0";
-        public Task<bool> ClearAsync() => Task.FromResult(false);
-        public Task<bool> ResetAsync() => Task.FromResult(false);
-        public Task<bool> ExportAsync(bool applicationUpgradeExport = false) => Task.FromResult(false);
-        public bool HasConfiguration(string key) => settings.ContainsKey(key);
-        public object GetConfiguration(string key) => settings.TryGetValue(key, out var v) ? v : null;
-        public void SetConfiguration(string key, string value) => settings[key] = value;
-        public void Clear() => settings.Clear();
-        public Task<string> GetAccessTokenAsync(Uri resource) => Task.FromResult(account);
-        public Task LogoutAsync() => Task.CompletedTask;
-        public Task LogoutOldAdalAsync() => Task.CompletedTask;
-
-        public void Dispose()
-        {
-            DatabaseConnection.CloseAsync().Wait();
-            Directory.Delete(folder, true);
-        }
-    }
-
     public sealed class TcTerritory : Entity
     {
         public string Name { get; set; }
@@ -136,7 +99,7 @@ namespace TradeCensus.Tests
         }
 
         /// <summary>Organization pick as the app does it: discovery over every region, then WhoAmI and the user details.</summary>
-        private static async Task<SynchronizationContext> InitializeAsync(ServersPlatform platform)
+        private static async Task<SynchronizationContext> InitializeAsync(SemPlatform platform)
         {
             _ = ServersHost.Server;
             var context = new SynchronizationContext(platform);
@@ -148,7 +111,7 @@ namespace TradeCensus.Tests
         [Fact]
         public async Task OrganizationPickFindsTheOrganizationAndLoadsTheSignedInUser()
         {
-            using (var platform = new ServersPlatform(Enumerator))
+            using (var platform = new SemPlatform(Enumerator))
             {
                 var context = await InitializeAsync(platform);
 
@@ -166,7 +129,7 @@ namespace TradeCensus.Tests
         [Fact]
         public async Task UserWithoutRolesIsRefusedWithCode3000()
         {
-            using (var platform = new ServersPlatform("noroles@tradecensus.example"))
+            using (var platform = new SemPlatform("noroles@tradecensus.example"))
             {
                 // Discovery lists the organization, but its Web API answers 500 "no roles are assigned to user".
                 var exception = await Assert.ThrowsAsync<SynchronizationAuthenticationException>(() => InitializeAsync(platform));
@@ -177,7 +140,7 @@ namespace TradeCensus.Tests
         [Fact]
         public async Task SynchronizeDownloadsThroughQueryAndFetchXmlAndUploadsQueuedChanges()
         {
-            using (var platform = new ServersPlatform(Enumerator))
+            using (var platform = new SemPlatform(Enumerator))
             {
                 var context = await InitializeAsync(platform);
                 var server = ServersHost.Server;
@@ -217,7 +180,7 @@ namespace TradeCensus.Tests
         [Fact]
         public async Task DuplicateCreateFailsTheSyncWithCrmDuplicateException()
         {
-            using (var platform = new ServersPlatform(Enumerator))
+            using (var platform = new SemPlatform(Enumerator))
             {
                 var context = await InitializeAsync(platform);
                 context.Jobs.Add(new UpdateJob());
