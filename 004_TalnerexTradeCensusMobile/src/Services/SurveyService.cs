@@ -936,9 +936,7 @@ namespace Talnerex.TradeCensus.Mobile.Services
         /// <returns></returns>
         private async Task<Dictionary<string, string>> GetMetaData(Survey survey)
         {
-            // The "ff" part is hundredths of a second, not seconds, so 12:34:56.78 gives
-            // "...123478" with the seconds missing.
-            var timestamp = DateTime.Now.ToString("yyyyMMddHHmmff");
+            var timestamp = DateTime.Now.ToString("yyyyMMddHHmmss");
 
             var metadata = new Dictionary<string, string>();
 
