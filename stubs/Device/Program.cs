@@ -26,6 +26,7 @@ namespace TradeCensus.Device
         static long _notificationsRead;
         static string _printed;
         static Screen _screen;
+        static Application _watched;
         static readonly bool _piped = Console.IsInputRedirected;
 
         static int Main(string[] args)
@@ -160,6 +161,16 @@ namespace TradeCensus.Device
                 screen = Screen.Read(_phone.Running ? Application.Current : null, _phone);
             }
             _screen = screen;
+            // A page replaced within one step (the synchronization page) is shown as it was before it leaves.
+            if (Application.Current != null && Application.Current != _watched)
+            {
+                _watched = Application.Current;
+                _watched.PropertyChanging += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(Application.MainPage) && ((Application)s).MainPage != null)
+                        Print(false);
+                };
+            }
             return screen;
         }
 
