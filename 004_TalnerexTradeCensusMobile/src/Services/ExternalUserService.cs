@@ -46,10 +46,8 @@ namespace Talnerex.TradeCensus.Mobile.Services
 
         public async Task<TokenRetrieval> RetrieveAccessToken(string organizationUrl, Guid businessUnitId)
         {
-            // This call uses its own fixed address rather than _tokenRetrievalEndpoint; the
-            // template still needs the organization URL in {0} and the business unit id in {1}.
-            string test = @"https://tradecensusapi-test.example/api/TradeCensus/RetrieveToken?organizationUrl={0}&businessUnitId={1}";
-            var urlrequest = string.Format(test, organizationUrl, businessUnitId);
+            // The template needs the organization URL in {0} and the business unit id in {1}.
+            var urlrequest = string.Format(_tokenRetrievalEndpoint, organizationUrl, businessUnitId);
             string response = await ExecuteMessage(urlrequest);
             var tokenObject = JsonConvert.DeserializeObject<TokenRetrieval>(response);
             return tokenObject;
