@@ -224,7 +224,7 @@ namespace Talnerex.TradeCensus.Mobile.Services
                 }
             }
 
-            var result = await this._authenticationContext.AcquireTokenAsync(parameters?.Resource, "YOUR_CLIENT_ID", new Uri("http://tradecensus"), this._platformParameters.Value);
+            var result = await this._authenticationContext.AcquireTokenAsync(parameters?.Resource, AppConfig.AuthenticationClientId, new Uri(AppConfig.AuthenticationRedirectUri), this._platformParameters.Value);
             // The host is mapped to the resource that was actually used. A later call for the same
             // host, with no login or SharePoint match, then finds its cached token through this
             // map.
