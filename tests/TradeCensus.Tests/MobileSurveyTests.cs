@@ -21,6 +21,7 @@ namespace TradeCensus.Tests
     {
         private readonly SemPlatform platform = new SemPlatform();
         private readonly SurveyService service;
+        private readonly AccomplishmentService accomplishments;
         private readonly SurveyQuestion yesNo = new SurveyQuestion { Index = 1, QuestionText = "Sells coffee?", AnswerType = SurveyAnswerType.YesOrNo, IsMandatory = true, QuestionVisibility = QuestionVisibility.Always };
         private readonly SurveyQuestion brand = new SurveyQuestion { Index = 2, QuestionText = "Which brand?", AnswerType = SurveyAnswerType.FreeText, QuestionVisibility = QuestionVisibility.DependentOnPreciding };
         private readonly SurveyQuestionOption yes = new SurveyQuestionOption { Name = "Yes", Value = "Yes" };
@@ -45,6 +46,7 @@ namespace TradeCensus.Tests
 
             var currentUser = new CurrentUserService(context, new UserService(new UserDataStore(platform), context), platform);
             service = new SurveyService(new SurveyDataStore(platform), currentUser, context, null, null, null);
+            accomplishments = new AccomplishmentService(new AccomplishmentDataStore(platform), currentUser, context, null);
         }
 
         public void Dispose() => platform.Dispose();
@@ -91,6 +93,13 @@ namespace TradeCensus.Tests
             await platform.DatabaseConnection.InsertAsync(new TradeCensusSurveyTemplate { Name = "Second" });
             var refused = await Assert.ThrowsAsync<TradeCensusFunctionalException>(() => service.HasSurveyDataToInitiate());
             Assert.StartsWith("The pilot has more than one survey template", refused.Message);
+        }
+
+        [Fact]
+        public async Task SyncRecalculationPassesOverAUserWithoutAccomplishments()
+        {
+            await accomplishments.RecalculateAccomplishmentsForUserAsync();
+            Assert.Null(await accomplishments.GetAccomplishmentsForCurrentUser());
         }
     }
 }
