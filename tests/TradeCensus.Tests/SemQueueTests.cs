@@ -17,7 +17,7 @@ namespace TradeCensus.Tests
     /// A synchronization platform over a real SQLite file in a temp folder; its token is the given
     /// account (the Servers' token format), or one named after the resource's host.
     /// </summary>
-    internal sealed class SemPlatform : ISynchronizationPlatform, IConfigurationService, IAuthenticationService, IDisposable
+    internal sealed class SemPlatform : ISynchronizationPlatform, Talnerex.SEM.SharePoint.Platform.IDocumentPlatform, IConfigurationService, IAuthenticationService, IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "sem-" + Guid.NewGuid().ToString("N"));
         private readonly Dictionary<string, string> settings = new Dictionary<string, string>();

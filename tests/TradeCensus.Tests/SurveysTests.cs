@@ -305,16 +305,13 @@ namespace TradeCensus.Tests
     /// (enumerator or back checker) and a template: a choice question whose option Kiosk unlocks a free-text
     /// question, a number question, a picture question and an optional back-check question.
     /// </summary>
-    internal sealed class SurveysKit : NinjectModule, ISynchronizationPlatform, IDocumentPlatform, IConfigurationService, IAuthenticationService, IGeolocator, IDisposable
+    internal sealed class SurveysKit : NinjectModule, IGeolocator, IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "surveys-" + Guid.NewGuid().ToString("N"));
-        private readonly Dictionary<string, string> _settings = new Dictionary<string, string>();
+        private readonly SemPlatform _platform = new SemPlatform("enumerator@tradecensus.example");
         private readonly INavigation _navigation;
 
         public SurveysKit()
         {
-            Directory.CreateDirectory(_folder);
-            DatabaseConnection = new SQLiteAsyncConnection(Path.Combine(_folder, "tc.db3"));
             Dialogs = SurveysRecorder.Create<IDialogService>(out DialogCalls);
             _navigation = SurveysRecorder.Create<INavigation>(out NavigationCalls);
         }
@@ -327,21 +324,7 @@ namespace TradeCensus.Tests
         public SurveyQuestion Choice, Dependent, Number, Picture, BackCheck;
         public SurveyQuestionOption Kiosk, Shop;
 
-        public SQLiteAsyncConnection DatabaseConnection { get; }
-        public IAuthenticationService AuthenticationService => this;
-        public ILogger Logger { get; } = new Logger();
-        public IConfigurationService ConfigurationService => this;
-        public string Version => "1.0";
-        public Task<bool> ClearAsync() => Task.FromResult(false);
-        public Task<bool> ResetAsync() => Task.FromResult(false);
-        public Task<bool> ExportAsync(bool applicationUpgradeExport = false) => Task.FromResult(false);
-        public bool HasConfiguration(string key) => _settings.ContainsKey(key);
-        public object GetConfiguration(string key) => _settings.TryGetValue(key, out var v) ? v : null;
-        public void SetConfiguration(string key, string value) => _settings[key] = value;
-        public void Clear() => _settings.Clear();
-        public Task<string> GetAccessTokenAsync(Uri resource) => Task.FromResult(User.EnumeratorId);
-        public Task LogoutAsync() => Task.CompletedTask;
-        public Task LogoutOldAdalAsync() => Task.CompletedTask;
+        public SQLiteAsyncConnection DatabaseConnection => _platform.DatabaseConnection;
 #pragma warning disable 67
         public event EventHandler<PositionErrorEventArgs> PositionError;
 #pragma warning restore 67
@@ -350,9 +333,9 @@ namespace TradeCensus.Tests
 
         public override void Load()
         {
-            Bind<ISynchronizationPlatform>().ToConstant(this);
-            Bind<IDocumentPlatform>().ToConstant(this);
-            Bind<IConfigurationService>().ToConstant(this);
+            Bind<ISynchronizationPlatform>().ToConstant(_platform);
+            Bind<IDocumentPlatform>().ToConstant(_platform);
+            Bind<IConfigurationService>().ToConstant(_platform);
             Bind<IGeolocator>().ToConstant(this);
             Bind<IDialogService>().ToConstant(Dialogs);
             Bind<IAnalyticsService>().ToConstant(SurveysRecorder.Create<IAnalyticsService>(out _));
@@ -371,7 +354,7 @@ namespace TradeCensus.Tests
             var db = kit.DatabaseConnection;
             await db.CreateTablesAsync(CreateFlags.None, typeof(SurveyQuestionOption), typeof(ExternalUser));
 
-            kit.SetConfiguration(Constants.EnumeratorTypeKey, "External");
+            kit._platform.SetConfiguration(Constants.EnumeratorTypeKey, "External");
             kit.User = new ExternalUser { EnumeratorId = "enumerator@tradecensus.example", FirstName = "En", LastName = "Umerator", TradeCensusTerritoryId = Guid.NewGuid(), TradeCensusRole = (int)role };
             await db.InsertAsync(kit.User);
             await db.InsertAsync(new Accomplishment { Name = "A", ExternalUserId = kit.User.Id });
@@ -419,8 +402,7 @@ namespace TradeCensus.Tests
 
         public void Dispose()
         {
-            DatabaseConnection.CloseAsync().Wait();
-            Directory.Delete(_folder, true);
+            _platform.Dispose();
         }
     }
 }
