@@ -261,9 +261,9 @@ namespace TradeCensus.Device
         /// <returns>null when done, else why not.</returns>
         static string Touch(string verb, string rest)
         {
+            Read();
             if (verb == "answer")
                 return _dialogs.Answer(rest);
-            Read();
             if (_dialogs.Open)
                 return "a dialog is open; answer it first";
             switch (verb)
