@@ -1,5 +1,7 @@
 // Stands in for SharePoint Online REST on the sites named in seed.json: Files/add into a document library (the bytes are
 // kept in a folder) and the MERGE of the file's list item fields (kept beside the file as JSON).
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -46,7 +48,7 @@ public sealed class SharePoint
 		}
 
 		var call = path[(api + "/_api/".Length)..];
-		var add = Regex.Match(call, @"^web/lists/getByTitle\('(.*)'\)/RootFolder/Files/add\(url='(.*)',overwrite=(true|false)\)$", RegexOptions.IgnoreCase);
+		var add = Regex.Match(call, @"^web/lists/getByTitle\('((?:[^']|'')*)'\)/RootFolder/Files/add\(url='((?:[^']|'')*)',overwrite=(true|false)\)$", RegexOptions.IgnoreCase);
 		if (request.Method == "POST" && add.Success)
 		{
 			var title = add.Groups[1].Value.Replace("''", "'");
@@ -80,7 +82,7 @@ public sealed class SharePoint
 			}, "application/json;odata=verbose;charset=utf-8");
 		}
 
-		var item = Regex.Match(call, @"^web/GetFileByServerRelativePath\(DecodedUrl='(.*)'\)/ListItemAllFields$", RegexOptions.IgnoreCase);
+		var item = Regex.Match(call, @"^web/GetFileByServerRelativePath\(DecodedUrl='((?:[^']|'')*)'\)/ListItemAllFields$", RegexOptions.IgnoreCase);
 		if (request.Method == "POST" && item.Success && request.Headers.GetValueOrDefault("X-HTTP-Method") == "MERGE")
 		{
 			var file = this.LocalPath(request.Host, item.Groups[1].Value.Replace("''", "'"));
@@ -89,11 +91,21 @@ public sealed class SharePoint
 				throw Error(404, "File Not Found.");
 			}
 
-			// The body is single-quoted pseudo-JSON; quotes inside values come doubled.
+			// The body is JSON, its strings single-quoted as the verbose format allows; one that does not parse is refused.
 			var fields = File.Exists(file + ".metadata.json") ? JsonNode.Parse(File.ReadAllText(file + ".metadata.json")).AsObject() : new JsonObject();
-			foreach (Match pair in Regex.Matches(Encoding.UTF8.GetString(request.Body), @"'((?:[^']|'')*)'\s*:\s*'((?:[^']|'')*)'"))
+			JObject body;
+			try
 			{
-				fields[pair.Groups[1].Value.Replace("''", "'")] = pair.Groups[2].Value.Replace("''", "'");
+				body = JObject.Parse(Encoding.UTF8.GetString(request.Body));
+			}
+			catch (JsonReaderException e)
+			{
+				throw Error(400, e.Message);
+			}
+
+			foreach (var field in body.Properties().Where(p => p.Name != "__metadata"))
+			{
+				fields[field.Name] = (string)field.Value;
 			}
 
 			File.WriteAllText(file + ".metadata.json", fields.ToJsonString());

@@ -8,6 +8,9 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using SQLite;
 using Talnerex.SEM.Platform;
+using Talnerex.SEM.SharePoint;
+using Talnerex.SEM.SharePoint.DataStores;
+using Talnerex.SEM.SharePoint.Services;
 using Talnerex.SEM.Synchronization;
 using Talnerex.SEM.Synchronization.Exceptions;
 using Talnerex.SEM.Synchronization.Jobs;
@@ -174,6 +177,35 @@ namespace TradeCensus.Tests
                 Assert.Equal(15, questions.Count);
                 Assert.Contains(questions, q => q.QuestionText == "Stock counts" && q.ValidFrom == new DateTime(2026, 1, 1));
                 Assert.DoesNotContain(questions, q => q.QuestionText.Contains("2025"));
+            }
+        }
+
+        private sealed class PicturesSite : Talnerex.SEM.SharePoint.Providers.ISharePointProvider
+        {
+            public string WebserviceUrl => "https://tradecensus.sharepoint.com/sites/tradecensus";
+        }
+
+        [Fact]
+        public async Task PicturesGoToSharePointWithTheirMetadata()
+        {
+            _ = ServersHost.Server;
+            using (var platform = new SemPlatform(Enumerator))
+            {
+                var documents = new DocumentContext(platform, new DocumentService(platform, new DocumentDataStore(platform), new PicturesSite()));
+                await documents.InitializeAsync();
+                // A user and an outlet whose names have an apostrophe, as a survey's picture gets them.
+                var file = await documents.AddFileAsync("Trade Census Pictures/s_q_o'neil.png", new byte[] { 1, 2, 3 },
+                    new Dictionary<string, string> { { "Outlet", "Mama's Kiosk" }, { "Question", "Photo of the shop front" } });
+
+                var uris = await documents.SynchronizeAsync();
+
+                Assert.Equal("/sites/tradecensus/Trade Census Pictures/s_q_o'neil.png", Uri.UnescapeDataString(uris[file.Id].AbsolutePath));
+                var stored = Path.Combine(ServersHost.Server.DataDir, "sharepoint", "tradecensus.sharepoint.com", "sites", "tradecensus", "Trade Census Pictures", "s_q_o'neil.png");
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(stored));
+                var fields = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(stored + ".metadata.json"));
+                Assert.Equal("Mama's Kiosk", (string)fields["Outlet"]);
+                Assert.Equal("Photo of the shop front", (string)fields["Question"]);
+                Assert.Empty(await documents.GetFilesAsync());
             }
         }
 

@@ -1,6 +1,7 @@
 using Talnerex.SEM.Platform;
 using Talnerex.SEM.SharePoint.Exceptions;
 using Talnerex.SEM.SharePoint.Models;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -114,7 +115,7 @@ namespace Talnerex.SEM.SharePoint.Webservices
             {
                 // A new client is created for each call, so the default headers set below apply
                 // only to this one request.
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 client.DefaultRequestHeaders.Clear();
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await this.GetToken());
                 // The request is sent as a POST, and this header together with IF-MATCH set to *
@@ -124,11 +125,10 @@ namespace Talnerex.SEM.SharePoint.Webservices
                 client.DefaultRequestHeaders.Add("IF-MATCH", "*");
                 client.DefaultRequestHeaders.Add("User-Agent", "Talnerex|TradeCensus|MetaDataUpdate/1.0");
 
-                // Values are inserted into the JSON text without escaping, so a name or value
-                // containing a single quote changes the body. string.Join over a string joins its
-                // characters with commas, so a value of ab is sent as a,b.
-                var metaDataAsStringProperties = metadata.Select(d => string.Format("'{0}': '{1}'", d.Name, string.Join(",", d.Value)));
-                var content = new StringContent(string.Format(
+                // Names and values are written as escaped single-quoted JSON strings, so a quote or
+                // backslash in them stays part of the text.
+                var metaDataAsStringProperties = metadata.Select(d => string.Format("{0}: {1}", JsonConvert.ToString(d.Name, '\''), JsonConvert.ToString(d.Value, '\'')));
+                using var content = new StringContent(string.Format(
                     "{{ '__metadata': {{ 'type': 'SP.ListItem' }}, {0} }}", string.Join(",", metaDataAsStringProperties)));
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                 // The odata=verbose media type parameter is what makes the server accept the
@@ -140,9 +140,9 @@ namespace Talnerex.SEM.SharePoint.Webservices
 
                 // The server-relative path is built from the site url's path, the folder and the
                 // file name; for a site at /sites/x, folder Docs and file a.pdf it gives
-                // /sites/x/Docs/a.pdf.
-                var serviceUrl = string.Format("{0}/_api/web/GetFileByServerRelativePath(DecodedUrl='{1}/{2}/{3}')/ListItemAllFields", siteUrl.TrimEnd('/'), uri.AbsolutePath, path, filename);
-                var response = await client.PostAsync(serviceUrl, content);
+                // /sites/x/Docs/a.pdf, and for the root site /Docs/a.pdf.
+                var serviceUrl = string.Format("{0}/_api/web/GetFileByServerRelativePath(DecodedUrl='{1}/{2}/{3}')/ListItemAllFields", siteUrl.TrimEnd('/'), uri.AbsolutePath.TrimEnd('/'), path, Uri.EscapeDataString(filename.Replace("'", "''")));
+                using var response = await client.PostAsync(serviceUrl, content);
 
                 if (!response.IsSuccessStatusCode)
                 {
@@ -223,16 +223,17 @@ namespace Talnerex.SEM.SharePoint.Webservices
 
             try
             {
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 client.DefaultRequestHeaders.Clear();
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await this.GetToken());
                 client.DefaultRequestHeaders.Add("Accept", "application/json;odata=verbose");
 
-                var byteArrayContent = new ByteArrayContent(content);
+                using var byteArrayContent = new ByteArrayContent(content);
                 // Here path is used as the list title, unlike in SetMetadataAsync, where it is
                 // part of the server-relative path. With overwrite=true an existing file of the
-                // same name is replaced.
-                var serviceUrl = string.Format("{0}/_api/web/lists/getByTitle('{1}')/RootFolder/Files/add(url='{2}',overwrite=true)", this.url.TrimEnd('/'), path, fileName);
+                // same name is replaced. The file name is a quoted literal in the url, so its
+                // quotes are doubled and the rest escaped.
+                var serviceUrl = string.Format("{0}/_api/web/lists/getByTitle('{1}')/RootFolder/Files/add(url='{2}',overwrite=true)", this.url.TrimEnd('/'), path, Uri.EscapeDataString(fileName.Replace("'", "''")));
                 response = await client.PostAsync(serviceUrl, byteArrayContent);
 
                 if (!response.IsSuccessStatusCode)
@@ -280,9 +281,9 @@ namespace Talnerex.SEM.SharePoint.Webservices
             {
                 var jsonObject = JObject.Parse(jsonResult);
                 var uri = new Uri(this.url);
-                // Only the scheme and host of the site url are kept, because ServerRelativeUrl
-                // already begins with the site path; a port in the site url is dropped.
-                return new Uri(string.Format("{0}://{1}{2}", uri.Scheme, uri.Host, jsonObject["d"]["ServerRelativeUrl"].ToString()));
+                // Only the scheme, host and port of the site url are kept, because ServerRelativeUrl
+                // already begins with the site path.
+                return new Uri(string.Format("{0}://{1}{2}", uri.Scheme, uri.Authority, jsonObject["d"]["ServerRelativeUrl"].ToString()));
             }
 
             return null;

@@ -941,8 +941,7 @@ namespace Talnerex.TradeCensus.Mobile.Services
             var metadata = new Dictionary<string, string>();
 
             metadata.Add("Timestamp", timestamp);
-            // Single quotes are doubled, so "Joe's" becomes "Joe''s".
-            metadata.Add("Outlet", survey.Name.Replace("'","''"));
+            metadata.Add("Outlet", survey.Name);
             var user = await _currentUserService.GetCurrentLoggedInUser();
             var enumeratorId = user != null ? user.FullName : string.Empty;
 
