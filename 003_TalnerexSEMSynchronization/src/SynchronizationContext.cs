@@ -494,11 +494,10 @@ namespace Talnerex.SEM.Synchronization
                 if (userDetails.ForceSync.HasValue)
                 {
                     // A forced clean is skipped when the upgrade path already reset the database
-                    // in this run. This avoids cleaning twice and clearing the server flag for
-                    // data that was just wiped anyway.
-                    if (userDetails.ForceSync.Value == true && reset == false)
+                    // in this run, to avoid cleaning twice; the server flag is still cleared.
+                    if (userDetails.ForceSync.Value == true)
                     {
-                        if (this.CleanDatabaseOnForceSyncEnabled)
+                        if (this.CleanDatabaseOnForceSyncEnabled && reset == false)
                         {
                             await this.Platform.DatabaseConnection.CleanAsync();
                         }

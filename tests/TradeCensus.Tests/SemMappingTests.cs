@@ -45,6 +45,11 @@ namespace TradeCensus.Tests
                 Assert.Equal("Log", read.Name);
                 Assert.True(read.HasErrors);
                 Assert.Equal(log.SyncTime, read.SyncTime);
+
+                // An operation body reads back through the operation settings, the bind giving the id.
+                var operationSerializer = new JsonSerializer();
+                operationSerializer.SetOperationSettings();
+                Assert.Equal(log.Id, sent.ToObject<SyncError>(operationSerializer).SyncLogId);
             }
         }
 

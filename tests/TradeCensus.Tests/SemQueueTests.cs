@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using SQLite;
 using Talnerex.SEM.Platform;
 using Talnerex.SEM.Synchronization;
 using Talnerex.SEM.Synchronization.Exceptions;
+using Talnerex.SEM.Synchronization.Jobs;
 using Talnerex.SEM.Synchronization.Operations;
 using Talnerex.SEM.Synchronization.Platform;
 using Talnerex.SEM.Synchronization.Users;
@@ -110,6 +112,23 @@ namespace TradeCensus.Tests
                 Assert.Equal(OperationType.Delete, left.Type);
                 Assert.Equal(known.Id, left.ContentId);
                 Assert.Null(await context.OperationQueue.DequeueAsync());
+            }
+        }
+
+        [Fact]
+        public async Task CleanUpWithAnOrFilterKeepsRowsWithQueuedChanges()
+        {
+            using (var platform = new SemPlatform())
+            {
+                var context = new SynchronizationContext(platform);
+                await context.OperationQueue.InitializeAsync();
+                await platform.DatabaseConnection.CreateTableAsync<SyncLog>();
+                await context.CreateAsync(new SyncLog { Name = "unsent" });
+                await context.CreateLocalAsync(new SyncLog { Name = "sent" });
+
+                await new CleanUpJob<SyncLog> { Filter = () => "Name = 'unsent' or Name = 'sent'" }.ExecuteAsync(context);
+
+                Assert.Equal("unsent", (await platform.DatabaseConnection.Table<SyncLog>().ToListAsync()).Single().Name);
             }
         }
     }

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Runtime.InteropServices;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using SQLite;
 using Talnerex.SEM.Platform;
@@ -57,6 +59,13 @@ namespace TradeCensus.Tests
     {
     }
 
+    public sealed class TcTemplate : Entity, ITrackableEntity
+    {
+        public string Description { get; set; }
+        public DateTime CreatedOn { get; set; }
+        public DateTime ModifiedOn { get; set; }
+    }
+
     public sealed class TcAnswer : Entity
     {
         public Guid? SurveyId { get; set; }
@@ -81,6 +90,11 @@ namespace TradeCensus.Tests
             {
                 Collection = "ava_questions",
                 Attributes = new Dictionary<string, string> { { "Id", "ava_questionid" }, { "QuestionText", "ava_question1" }, { "ValidFrom", "tpl.ava_validitystart" } }
+            });
+            Mapper.RegisterType<TcTemplate>(new Mapping
+            {
+                Collection = "ava_tctemplates",
+                Attributes = new Dictionary<string, string> { { "Id", "ava_tctemplateid" }, { "Description", "ava_description" } }
             });
             Mapper.RegisterType<TcSurvey>(new Mapping { Collection = "ava_questionnaires", Attributes = new Dictionary<string, string> { { "Id", "ava_questionnaireid" } } });
             Mapper.RegisterType<TcAnswer>(new Mapping
@@ -191,6 +205,81 @@ namespace TradeCensus.Tests
                 var failure = ((AggregateException)exception.Exceptions.Single()).InnerExceptions.Single();
                 Assert.IsType<CrmDuplicateException>(failure);
                 Assert.Equal("again", ((TcAnswer)((CrmException)failure).FailedOperation.Entity).StringValue);
+            }
+        }
+
+        [Fact]
+        public async Task ChangeMadeOnTheServerWhilePagingIsDownloadedByTheNextRun()
+        {
+            var fetch = @"<fetch version=""1.0""><entity name=""ava_tctemplate""><attribute name=""ava_description"" /><order attribute=""ava_name"" /><filter type=""or""><condition attribute=""createdon"" operator=""gt"" value=""{0}"" /><condition attribute=""modifiedon"" operator=""gt"" value=""{0}"" /></filter></entity></fetch>";
+            foreach (var job in new IJob[] { new EntitySyncJob<TcTemplate>(), new EntityFetchXmlJob<TcTemplate> { FetchXml = fetch } })
+            {
+                using (var platform = new SemPlatform(Enumerator))
+                {
+                    var context = await InitializeAsync(platform);
+                    var change = Guid.NewGuid().ToString();
+                    var logger = (Logger)platform.Logger;
+                    EventHandler<LoggingEventArgs> changeOnServer = null;
+                    changeOnServer = (sender, e) =>
+                    {
+                        if (!e.Message.StartsWith("Downloaded"))
+                        {
+                            return;
+                        }
+
+                        // After the first page of one row, a second later (the server keeps whole seconds), both templates change.
+                        logger.InformationLogged -= changeOnServer;
+                        System.Threading.Thread.Sleep(1100);
+                        foreach (var template in ServersHost.Server.Crm.Set("ava_tctemplates"))
+                        {
+                            ServersHost.Server.Crm.Upsert("ava_tctemplates", Guid.Parse((string)template["ava_tctemplateid"]), new JsonObject { ["ava_description"] = change });
+                        }
+                    };
+                    logger.InformationLogged += changeOnServer;
+
+                    await job.ExecuteAsync(context);
+                    await job.ExecuteAsync(context);
+
+                    var templates = await platform.DatabaseConnection.Table<TcTemplate>().ToListAsync();
+                    Assert.Equal(2, templates.Count);
+                    Assert.All(templates, t => Assert.Equal(change, t.Description));
+                }
+            }
+        }
+
+        [Fact]
+        public async Task RowThatCannotBeStoredFailsTheDownload()
+        {
+            using (var platform = new SemPlatform(Enumerator))
+            {
+                var context = await InitializeAsync(platform);
+                // A table kept from an earlier version, without the Name column.
+                await platform.DatabaseConnection.ExecuteAsync("create table TcTerritory (Id varchar(36) primary key not null)");
+
+                await Assert.ThrowsAsync<SQLiteException>(() => new TableSyncJob<TcTerritory>().ExecuteAsync(context));
+            }
+        }
+
+        [Fact]
+        public async Task ForceSyncFlagIsClearedWhenAnUpgradeCleanedTheDatabase()
+        {
+            using (var platform = new SemPlatform(Enumerator))
+            {
+                var context = await InitializeAsync(platform);
+                // Synchronized before by a build that stored no version, so this run cleans the database as an upgrade.
+                platform.SetConfiguration("LastSynchronized", DateTime.UtcNow.ToString(CultureInfo.InvariantCulture));
+                var user = ServersHost.Server.Crm.UserOf(Enumerator);
+                user["hsem_forcesync"] = true;
+                try
+                {
+                    await context.SynchronizeAsync();
+
+                    Assert.False((bool)user["hsem_forcesync"]);
+                }
+                finally
+                {
+                    user["hsem_forcesync"] = false;
+                }
             }
         }
     }

@@ -10,8 +10,7 @@ namespace Talnerex.SEM.Synchronization.Exceptions
 	public sealed class NetworkException : Exception
 	{
 		/// <summary>
-		/// The wrapped exception is kept but never passed to the base class, so InnerException
-		/// stays null.
+		/// The wrapped exception; it is also passed to the base class as InnerException.
 		/// </summary>
 		private readonly WebException exc;
 
@@ -20,6 +19,7 @@ namespace Talnerex.SEM.Synchronization.Exceptions
 		/// </summary>
 		/// <param name="exc">The underlying <see cref="WebException"/> causing the <see cref="NetworkException"/>.</param>
 		public NetworkException(WebException exc)
+			: base(null, exc)
 		{
 			this.exc = exc;
 		}

@@ -13,11 +13,11 @@ namespace Talnerex.SEM.Synchronization.Extensions
         }
 
         /// <summary>
-        /// Uses the UTC date, which can differ from the local calendar date near midnight.
+        /// Uses the calendar date the value holds, with no time zone conversion.
         /// </summary>
         public static string ToCrmShortString(this DateTime dateTime)
         {
-            return dateTime.ToUniversalTime().ToString("yyyy-MM-dd");
+            return dateTime.ToString("yyyy-MM-dd");
         }
     }
 }

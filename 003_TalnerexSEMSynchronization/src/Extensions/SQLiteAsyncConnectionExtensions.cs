@@ -43,8 +43,8 @@ namespace Talnerex.SEM.Synchronization.Extensions
         }
         
         /// <summary>
-        /// Failing items are silently skipped, but every item is still counted, so the returned
-        /// number is the item count, not the number of rows actually stored.
+        /// A failing item stops the loop with its exception, so the returned number is the number
+        /// of rows stored.
         /// </summary>
         public static async Task<int> InsertOrReplaceAllAsync(this SQLiteAsyncConnection sqliteConnection, IEnumerable items)
         {
@@ -57,11 +57,7 @@ namespace Talnerex.SEM.Synchronization.Extensions
 
             foreach (object item in items)
             {
-                try
-                {
-                    await sqliteConnection.InsertOrReplaceAsync(item);
-                }
-                catch { }
+                await sqliteConnection.InsertOrReplaceAsync(item);
 
                 rowCount++;
             }

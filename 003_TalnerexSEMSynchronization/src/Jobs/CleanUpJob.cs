@@ -58,9 +58,9 @@ namespace Talnerex.SEM.Synchronization.Jobs
 
 			if (filter != null)
 			{
-				// Queued ids are excluded with AND, so both conditions must hold for a row to be
-				// deleted.
-				query = string.Format(@"{0} where {1}", query, filter);
+				// The filter is wrapped in parentheses and queued ids are excluded with AND, so an OR
+				// inside the filter cannot bypass the exclusion.
+				query = string.Format(@"{0} where ({1})", query, filter);
 
 				if (!string.IsNullOrWhiteSpace(operationsString))
 				{

@@ -70,6 +70,7 @@ namespace Talnerex.SEM.Synchronization.Jobs
             }
 
             PagingCookie cookie = null;
+            var startedOn = DateTime.Now;
             // Numbers the page to request with the cookie; it is 2 on the first continuation,
             // since the first request is page 1.
             var count = 1;
@@ -107,8 +108,9 @@ namespace Talnerex.SEM.Synchronization.Jobs
                 count++;
             } while (cookie != null);
             // Stamped only after every page is stored, so an exception on any page leaves the old
-            // time and the next run fetches the whole range again.
-            syncDetails.LastExecuted = DateTime.Now;
+            // time and the next run fetches the whole range again. The time is taken before the
+            // first request, so a record changed while paging is fetched again by the next run.
+            syncDetails.LastExecuted = startedOn;
             await conn.UpdateAsync(syncDetails);
         }
     }

@@ -76,6 +76,7 @@ namespace Talnerex.SEM.Synchronization.Jobs
 
             // run download loops
             string continuationToken = null;
+            var startedOn = DateTime.Now;
 
             // Each pass downloads one page and stores it before asking for the next, so a failed
             // page leaves earlier pages in the table while LastExecuted keeps its old value; the
@@ -145,11 +146,12 @@ namespace Talnerex.SEM.Synchronization.Jobs
                 query2 = null;
 
                 // LastExecuted is stamped only after the last page is stored. Its value is the
-                // local clock taken at that point, not the time of the first request.
+                // local clock taken before the first request, so a record changed while the pages
+                // were downloading is asked for again by the next run.
                 if (string.IsNullOrEmpty(continuationToken))
                 {
-                    // set last executed to now
-                    details.LastExecuted = DateTime.Now;
+                    // set last executed to the start of this run
+                    details.LastExecuted = startedOn;
 
                     await connection.UpdateAsync(details);
 

@@ -32,8 +32,8 @@ namespace Talnerex.SEM.Synchronization.OData.Serialization
 
 		public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 		{
-			// A missing existing value reads as Guid.Empty, not null.
-			if (existingValue == null)
+			// A null value reads as Guid.Empty, not null.
+			if (reader.Value == null)
 			{
 				return System.Guid.Empty;
 			}
@@ -41,7 +41,7 @@ namespace Talnerex.SEM.Synchronization.OData.Serialization
 			var idRegex = new Regex("[0-9A-Fa-f]{8}[-]{1}([0-9A-Fa-f]{4}[-]{1}){3}[0-9A-Fa-f]{12}");
 
 			// Takes the first Guid-shaped substring, so "/accounts(guid)" gives just the guid.
-			var match = idRegex.Match((string)existingValue);
+			var match = idRegex.Match((string)reader.Value);
 
 			return new System.Guid(match.Value);
 		}
