@@ -39,8 +39,8 @@ namespace Talnerex.TradeCensus.Mobile.Droid
             base.OnCreate(bundle);
 
 
-            // Only the first activity in a process sets up Forms and loads the app; a recreated
-            // activity reuses the running Forms application.
+            // Only the first activity in a process sets up Forms and the plugins and creates the
+            // app; a recreated activity sets up Forms for itself and loads the running application.
             if (Xamarin.Forms.Application.Current == null)
             {
                 Xamarin.Forms.Forms.Init(this, bundle);
@@ -69,6 +69,11 @@ namespace Talnerex.TradeCensus.Mobile.Droid
 
 
                 this.LoadApplication(new App(surveyId, questionId, new AndroidContainer()));
+            }
+            else
+            {
+                Xamarin.Forms.Forms.Init(this, bundle);
+                this.LoadApplication(Xamarin.Forms.Application.Current);
             }
         }
 

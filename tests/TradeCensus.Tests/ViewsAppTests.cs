@@ -60,12 +60,15 @@ namespace TradeCensus.Tests
 
         public List<string> Alerts { get; } = new List<string>();
 
+        /// <summary>The activity Start made.</summary>
+        public MainActivity Activity { get; private set; }
+
         /// <summary>Starts the app as Android does: the application, then MainActivity, which loads a new App.</summary>
         public App Start()
         {
             new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
             Application.Current = null;
-            var activity = new MainActivity();
+            var activity = Activity = new MainActivity();
             new Instrumentation().CallActivityOnCreate(activity, null);
             new Instrumentation().CallActivityOnStart(activity);
             return (App)Application.Current;
@@ -175,6 +178,36 @@ namespace TradeCensus.Tests
                 app = phone.Start();
                 await ViewsPhone.Until(() => app.MainPage != null);
                 Assert.IsType<MainPage>(((NavigationPage)((MasterDetailView)app.MainPage).Detail).RootPage);
+            }
+        }
+
+        [Fact]
+        public async Task ActivityRecreatedWhileTheAppRunsLoadsTheRunningApp()
+        {
+            using (var phone = new ViewsPhone())
+            {
+                var servers = ServersHost.Server;
+                var app = phone.Start();
+                (await phone.Until<LoginPage>()).ViewModel.InternalUserCommand.Execute(null);
+                await phone.Until<SelectOrganizationView>(p => p.ViewModel.Organizations != null);
+
+                // Android destroys the activity and makes a new one; the process and the Forms app stay.
+                var android = new Instrumentation();
+                android.CallActivityOnPause(phone.Activity);
+                var state = new Android.OS.Bundle();
+                android.CallActivityOnSaveInstanceState(phone.Activity, state);
+                android.CallActivityOnStop(phone.Activity);
+                android.CallActivityOnDestroy(phone.Activity);
+                var activity = new MainActivity();
+                android.CallActivityOnCreate(activity, state);
+                android.CallActivityOnStart(activity);
+                android.CallActivityOnResume(activity);
+
+                // The new activity shows the app: the back key goes to its pages.
+                activity.OnBackPressed();
+                Assert.False(activity.IsFinishing);
+                Assert.Same(app, Application.Current);
+                await phone.Until<LoginPage>();
             }
         }
     }

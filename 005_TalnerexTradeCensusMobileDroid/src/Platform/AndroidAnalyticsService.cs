@@ -31,6 +31,10 @@ namespace Talnerex.TradeCensus.Mobile.Droid.Platform
             // exception must not be null. The message and stack trace fall back to placeholder
             // text when missing.
             var exceptionDictionary = new Dictionary<string, string> { { "Message", exception.Message ?? "Message Empty" }, { "StackTrace", exception.StackTrace ?? "StackTrace Empty" } }; 
+            foreach (var extraData in exceptionDataList ?? new KeyValuePair<string, string>[0])
+            {
+                exceptionDictionary[extraData.Key] = extraData.Value;
+            }
             // Exceptions are reported as events named by their message.
             HockeyApp.Android.Metrics.MetricsManager.TrackEvent(exception.Message, exceptionDictionary, null);
         }

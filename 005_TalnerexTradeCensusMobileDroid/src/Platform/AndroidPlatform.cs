@@ -101,7 +101,7 @@ namespace Talnerex.TradeCensus.Mobile.Droid.Platform
 
 			foreach (var file in totalFiles)
 			{
-				using (var fileStream = File.OpenWrite(Path.Combine(exportFolder, file.FileName)))
+				using (var fileStream = File.Create(Path.Combine(exportFolder, file.FileName)))
 				{
 					fileStream.Write(file.Data, 0, file.Data.Length);
 				}

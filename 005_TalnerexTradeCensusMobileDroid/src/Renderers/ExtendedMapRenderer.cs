@@ -58,11 +58,12 @@ namespace Talnerex.TradeCensus.Mobile.Droid.Renderers
 
         protected override void OnElementChanged(ElementChangedEventArgs<Map> e)
         {
-            // Detaches the tap handler before the base swaps elements, so the next OnMapReady does
-            // not attach it twice.
+            // Detaches the tap and camera handlers before the base swaps elements, so the next
+            // OnMapReady does not attach them twice.
             if (map != null)
             {
                 map.MapClick -= Control_MapTapped;
+                map.CameraChange -= MapOnCameraChange;
             }
             base.OnElementChanged(e);
 
@@ -78,11 +79,11 @@ namespace Talnerex.TradeCensus.Mobile.Droid.Renderers
             if (e.PropertyName == Constants.PositionPropertyName)
             {
                 var counter = 0;
-                // The first camera change counts as the map being ready. After at most 11 waits of
-                // 250 ms (2.75 s) the pin is set anyway.
+                // The first camera change counts as the map being ready. After 11 waits of 250 ms
+                // (2.75 s) the pin is set anyway, as soon as the map has arrived.
                 while (!_isMapReady)
                 {
-                    if (counter > 10)
+                    if (counter > 10 && map != null)
                     {
                         break;
                     }
