@@ -163,6 +163,21 @@ namespace TradeCensus.Tests
         }
 
         [Fact]
+        public async Task ClearedOptionSearchListsEveryOptionAgain()
+        {
+            using (var kit = await SurveysKit.StartAsync())
+            {
+                var vm = await OpenAsync(kit, await NewStoredSurveyAsync(kit));
+                var choice = vm.CurrentSurveyQuestion;
+                choice.SearchText = "kio";
+                choice.SearchText = null;
+                Assert.Equal(2, choice.SurveyQuestionOptionsFilterable.Count());
+                // A question without options takes the search text the page binds to it as well.
+                vm.SurveyQuestions.Single(q => q.Id == kit.Number.Id).SearchText = "4";
+            }
+        }
+
+        [Fact]
         public async Task AbandonedSurveyIsStoredAsAbandoned()
         {
             using (var kit = await SurveysKit.StartAsync())

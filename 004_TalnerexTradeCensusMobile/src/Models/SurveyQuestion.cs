@@ -292,8 +292,9 @@ namespace Talnerex.TradeCensus.Mobile.Models
                     _searchText = value;
                     RaisePropertyChanged(nameof(SearchText));
                     // The filter is recomputed here only to compare its size with the last stored
-                    // filter. The getter produces the actual list.
-                    var apptFiltered = this._surveyQuestionOptions.Where(s => s.Value.ToLower().Contains(SearchText.ToLower())).ToList();
+                    // filter. The getter produces the actual list. A cleared search matches every
+                    // option; a question without loaded options matches none.
+                    var apptFiltered = (this._surveyQuestionOptions ?? new List<SurveyQuestionOption>()).Where(s => s.Value.ToLower().Contains((SearchText ?? string.Empty).ToLower())).ToList();
 
                     // Need to raise the notification only when there is actual chage with filtering
                     if (this._filteredOptions.Count != apptFiltered.Count)
