@@ -159,8 +159,8 @@ namespace Talnerex.TradeCensus.Mobile.Models
                     // Matching is a lowercase substring test. For example, the search "co" matches
                     // "Coffee" and "Taco".
                     var surveyQuestionOptions = _surveyQuestionOptions.Where(s => s.Value.ToLower().Contains(SearchText.ToLower())).ToList();
-                    // The filtered result is kept so that the SearchText setter can compare match
-                    // counts against it.
+                    // The filtered result is kept so that the SearchText setter can compare its
+                    // matches against it.
                     StoreFilter(surveyQuestionOptions);
                     return surveyQuestionOptions;
                 }
@@ -291,13 +291,13 @@ namespace Talnerex.TradeCensus.Mobile.Models
                 {
                     _searchText = value;
                     RaisePropertyChanged(nameof(SearchText));
-                    // The filter is recomputed here only to compare its size with the last stored
-                    // filter. The getter produces the actual list. A cleared search matches every
+                    // The filter is recomputed here only to compare it with the last stored filter.
+                    // The getter produces the actual list. A cleared search matches every
                     // option; a question without loaded options matches none.
                     var apptFiltered = (this._surveyQuestionOptions ?? new List<SurveyQuestionOption>()).Where(s => s.Value.ToLower().Contains((SearchText ?? string.Empty).ToLower())).ToList();
 
                     // Need to raise the notification only when there is actual chage with filtering
-                    if (this._filteredOptions.Count != apptFiltered.Count)
+                    if (!this._filteredOptions.SequenceEqual(apptFiltered))
                     {
                         RaisePropertyChanged(nameof(SurveyQuestionOptionsFilterable));
                     }
@@ -346,7 +346,7 @@ namespace Talnerex.TradeCensus.Mobile.Models
         }
 
         /// <summary>
-        /// Starts empty so that the count comparison in SearchText works before the filterable
+        /// Starts empty so that the comparison in SearchText works before the filterable
         /// getter has ever run.
         /// </summary>
         private IList<SurveyQuestionOption> _filteredOptions = new List<SurveyQuestionOption>();
