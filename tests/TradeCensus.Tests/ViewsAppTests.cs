@@ -212,6 +212,24 @@ namespace TradeCensus.Tests
         }
 
         [Fact]
+        public async Task ExternalUserLogsOutAndSignsInAgainInTheSameSession()
+        {
+            using (var phone = new ViewsPhone("external@tradecensus.example"))
+            {
+                var master = await phone.SignInAsync(external: true);
+                await ViewsPhone.Until(() => Menu(master).BottomMenuItems.Count == 1);
+                var logout = Menu(master).BottomMenuItems.Single();
+                logout.Command.Execute(logout.CommandParameter);
+
+                (await phone.Until<LoginPage>()).ViewModel.ExternalUserCommand.Execute(null);
+                var select = await phone.Until<SelectOrganizationView>(p => p.ViewModel.Organizations != null);
+                select.ViewModel.SelectedOrganization = select.ViewModel.Organizations.First();
+                select.ViewModel.SelectOrganizationCommand.Execute(null);
+                await phone.Until<MainPage>(p => p.ViewModel.IsInitialized, 120);
+            }
+        }
+
+        [Fact]
         public async Task UserTheServerRefusesStaysOnTheOrganizationChoiceWithTheMessage()
         {
             using (var phone = new ViewsPhone("noroles@tradecensus.example"))

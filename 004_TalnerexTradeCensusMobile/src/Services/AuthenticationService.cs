@@ -274,6 +274,10 @@ namespace Talnerex.TradeCensus.Mobile.Services
             {
                 var context = new AuthenticationContext("https://login.windows.net/common");
                 context.TokenCache.Clear();
+                // The external user's tokens go with the cache, so the next sign-in asks the
+                // token service again and stores the user it names.
+                this._serviceCrmToken = null;
+                this._sharePointToken = null;
                 HttpClient client = new HttpClient();
                 var url = String.Format(Constants.LogoutUrl, Uri.EscapeDataString("http://tradecensus"));
                 await client.GetAsync(url);
