@@ -268,12 +268,14 @@ namespace Talnerex.TradeCensus.Mobile.Services
         /// </returns>
         public virtual async Task LogoutAsync()
         {
-            // Every failure here is swallowed, so sign-out never throws. If the request fails, the
-            // token cache may already be cleared while the resource map is left as it was.
+            // Every failure here is swallowed, so sign-out never throws. The resource map is reset
+            // with the token cache, before the request, so a failed request leaves no host mapped
+            // to a cleared cache entry.
             try
             {
                 var context = new AuthenticationContext("https://login.windows.net/common");
                 context.TokenCache.Clear();
+                this._resourceDictionary = new Dictionary<string, string>();
                 // The external user's tokens go with the cache, so the next sign-in asks the
                 // token service again and stores the user it names.
                 this._serviceCrmToken = null;
@@ -281,7 +283,6 @@ namespace Talnerex.TradeCensus.Mobile.Services
                 HttpClient client = new HttpClient();
                 var url = String.Format(Constants.LogoutUrl, Uri.EscapeDataString("http://tradecensus"));
                 await client.GetAsync(url);
-                this._resourceDictionary = new Dictionary<string, string>();
             }
             catch (Exception)
             {
