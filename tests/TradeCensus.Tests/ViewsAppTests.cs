@@ -149,6 +149,31 @@ namespace TradeCensus.Tests
         }
     }
 
+    /// <summary>
+    /// Where an async void handler (a page event's command) is started, as on the main thread: its
+    /// continuations run inline, and what it throws is kept instead of ending the process.
+    /// </summary>
+    internal sealed class HandlerContext : System.Threading.SynchronizationContext
+    {
+        public Exception Thrown { get; private set; }
+
+        public bool Done { get; private set; }
+
+        public override void Post(System.Threading.SendOrPostCallback d, object state)
+        {
+            try
+            {
+                d(state);
+            }
+            catch (Exception exception)
+            {
+                Thrown = exception;
+            }
+        }
+
+        public override void OperationCompleted() => Done = true;
+    }
+
     [Collection("Views")]
     public class ViewsAppTests
     {
@@ -254,6 +279,24 @@ namespace TradeCensus.Tests
 
                 home.ViewModel.OpenSubmittedSurveysCommand.Execute(null);
                 await ViewsPhone.Until(() => phone.Alerts.Any(a => a.Contains("Submitted surveys")));
+            }
+        }
+
+        [Fact]
+        public async Task HomeCountersRefreshWhileNoUserIsSignedIn()
+        {
+            using (var phone = new ViewsPhone())
+            {
+                var app = phone.Start();
+                await ViewsPhone.Until(() => app.MainPage != null);
+                await App.Container.Get<ISynchronizationContext>().RegisterTables();
+                var home = new MainPage().ViewModel;
+                var handler = new HandlerContext();
+                System.Threading.SynchronizationContext.SetSynchronizationContext(handler);
+                home.RefreshCountersCommand.Execute(null);
+                System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+                await ViewsPhone.Until(() => handler.Done);
+                Assert.Null(handler.Thrown);
             }
         }
 

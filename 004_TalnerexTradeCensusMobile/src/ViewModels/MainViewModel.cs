@@ -392,11 +392,12 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
         /// </summary>
         private async Task UpdateCounters()
         {
-            // The role read here decides which draft counter the page shows.
+            // The role read here decides which draft counter the page shows; with no user signed
+            // in, the drafts are counted by survey status.
             IUser user = await _currentUserService.GetCurrentLoggedInUser();
             // The rework counter counts surveys with status Rejected, for every role.
             this.ReworkSurveyCounter = await _surveyService.GetSurveyCountByStatus(StatusCode.Rejected);
-            if (user.TradeCensusRole == (int)UserCustomRoles.Backchecker)
+            if (user?.TradeCensusRole == (int)UserCustomRoles.Backchecker)
             {
                 // Only back-checker users reach this branch. Each pending survey that already has
                 // answers from the back-checker is moved to Draft and saved locally, so the draft
