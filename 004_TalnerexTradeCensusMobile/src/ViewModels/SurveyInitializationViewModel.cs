@@ -386,8 +386,10 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels {
 
         private async void ValidateTakesLongForGeolocation() {
 
-            // The prompt runs from a continuation that may not be on the UI thread.
-            await Task.Delay(_timeoutMilliseconds).ContinueWith(_ => ValidateTakesLongForGeolocationAction());
+            // The prompt runs after the delay back on the main thread that started the search, and
+            // what it throws comes out here instead of being lost.
+            await Task.Delay(_timeoutMilliseconds);
+            await ValidateTakesLongForGeolocationAction();
         }
 
         private async Task ValidateTakesLongForGeolocationAction() {
