@@ -208,9 +208,9 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels {
             var filteredProspects = ProspectManager.FilterProspectsWithoutSurvey(activeProspects, surveysWithProspect);
             
             await OrderProspects(filteredProspects);
-            // Reads the filtered view, so a search still active during reload decides whether "all
-            // completed" shows.
-            AllProspectSurveysCompleted = !ProspectSurveysFiltered.Any();
+            // Reads the full list, so a search still active during reload does not decide whether
+            // "all completed" shows.
+            AllProspectSurveysCompleted = !ProspectSurveys.Any();
         }
 
         private async Task OrderProspects(IEnumerable<Prospect> prospects)
