@@ -190,8 +190,10 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels {
         protected override async void Load()
         {
             base.Load();
-            // Clearing first stops a reload from adding the same prospects twice.
+            // Clearing first stops a reload from adding the same prospects twice; the available
+            // flag goes with the list and is set again only when this load finds prospects.
             ProspectSurveys.Clear();
+            ProspectSurveyAvailable = false;
 
             var activeProspects = await ProspectService.RetrieveProspectsByState(Models.Enums.Prospect.StatusCode.New);
 
