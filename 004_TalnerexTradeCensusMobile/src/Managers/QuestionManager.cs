@@ -125,13 +125,15 @@ namespace Talnerex.TradeCensus.Mobile.Managers
         }
 
         /// <summary>
-        /// Reads the whole photo stream into memory before resizing.
+        /// Reads the whole photo stream into memory before resizing, then closes it.
         /// </summary>
         public async void AddPictureToQuestion(SurveyQuestion question, MediaFile file)
         {
             if (question != null && question.Answer != null)
             {
-                var imageData = StreamHelper.ConvertStreamToByteArray(file.GetStream());
+                byte[] imageData;
+                using (var stream = file.GetStream())
+                    imageData = StreamHelper.ConvertStreamToByteArray(stream);
                 // Not awaited, so the caller may return before the picture is attached.
                 AddPictureToQuestion(question, imageData);
             }
