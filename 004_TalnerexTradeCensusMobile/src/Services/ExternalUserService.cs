@@ -92,15 +92,23 @@ namespace Talnerex.TradeCensus.Mobile.Services
             // On failure the body is read as a flat string-to-string JSON object; a message under
             // the configured key becomes the exception text.
             var errorContent = await responseMessage.Content.ReadAsStringAsync();
-            // A body that is not a flat JSON object makes this deserialisation throw, and that
-            // exception propagates instead.
-            var serialized = JsonConvert.DeserializeObject<Dictionary<string, string>>(errorContent);
+            // A body that is not a flat JSON object gives no message, and the no-details text
+            // below is thrown for it.
+            Dictionary<string, string> serialized = null;
+            try
+            {
+                serialized = JsonConvert.DeserializeObject<Dictionary<string, string>>(errorContent);
+            }
+            catch (JsonException)
+            {
+            }
             if (serialized != null && serialized.ContainsKey(Constants.MessageDictionaryKey))
             {
                 throw new Exception(serialized[Constants.MessageDictionaryKey]);
             }
 
-            // Also reached when the body deserialises to null or lacks the message key.
+            // Also reached when the body is not a flat JSON object, deserialises to null or lacks
+            // the message key.
             throw new Exception(Resources.Resources.ExternalAccessErrorMessageNoDetails);
         }
     }
