@@ -190,8 +190,10 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels {
         protected override async void Load()
         {
             base.Load();
-            // Clearing first stops a reload from adding the same prospects twice.
+            // Clearing first stops a reload from adding the same prospects twice; the available
+            // flag goes with the list and is set again only when this load finds prospects.
             ProspectSurveys.Clear();
+            ProspectSurveyAvailable = false;
 
             var activeProspects = await ProspectService.RetrieveProspectsByState(Models.Enums.Prospect.StatusCode.New);
 
@@ -208,9 +210,9 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels {
             var filteredProspects = ProspectManager.FilterProspectsWithoutSurvey(activeProspects, surveysWithProspect);
             
             await OrderProspects(filteredProspects);
-            // Reads the filtered view, so a search still active during reload decides whether "all
-            // completed" shows.
-            AllProspectSurveysCompleted = !ProspectSurveysFiltered.Any();
+            // Reads the full list, so a search still active during reload does not decide whether
+            // "all completed" shows.
+            AllProspectSurveysCompleted = !ProspectSurveys.Any();
         }
 
         private async Task OrderProspects(IEnumerable<Prospect> prospects)
