@@ -137,6 +137,12 @@ namespace TradeCensus.Tests
         {
             var servers = ServersHost.Server;
             Start();
+            return await ChooseOrganizationAsync(external, seconds);
+        }
+
+        /// <summary>From the login page: internal (or external), the seeded organization, until the sync opens the menu.</summary>
+        public async Task<MasterDetailView> ChooseOrganizationAsync(bool external = false, int seconds = 120)
+        {
             var login = await Until<LoginPage>();
             (external ? login.ViewModel.ExternalUserCommand : login.ViewModel.InternalUserCommand).Execute(null);
             var select = await Until<SelectOrganizationView>(p => p.ViewModel.Organizations != null);
@@ -279,10 +285,7 @@ namespace TradeCensus.Tests
                 var logout = Menu(master).BottomMenuItems.Single();
                 logout.Command.Execute(logout.CommandParameter);
 
-                (await phone.Until<LoginPage>()).ViewModel.ExternalUserCommand.Execute(null);
-                var select = await phone.Until<SelectOrganizationView>(p => p.ViewModel.Organizations != null);
-                select.ViewModel.SelectedOrganization = select.ViewModel.Organizations.First();
-                select.ViewModel.SelectOrganizationCommand.Execute(null);
+                await phone.ChooseOrganizationAsync(external: true);
                 await phone.Until<MainPage>(p => p.ViewModel.IsInitialized, 120);
             }
         }
@@ -453,12 +456,7 @@ namespace TradeCensus.Tests
                 Assert.Empty(App.Container.Get<ISynchronizationContext>().Jobs);
 
                 phone.Account = "backchecker@tradecensus.example";
-                var login = await phone.Until<LoginPage>();
-                login.ViewModel.InternalUserCommand.Execute(null);
-                var select = await phone.Until<SelectOrganizationView>(p => p.ViewModel.Organizations != null);
-                select.ViewModel.SelectedOrganization = select.ViewModel.Organizations.First();
-                select.ViewModel.SelectOrganizationCommand.Execute(null);
-                await phone.Until<MasterDetailView>(seconds: 120);
+                await phone.ChooseOrganizationAsync();
                 await phone.Until<MainPage>(p => p.ViewModel.IsBackChecker);
             }
         }
