@@ -196,7 +196,7 @@ namespace TradeCensus.Tests
 
         private sealed class PicturesSite : Talnerex.SEM.SharePoint.Providers.ISharePointProvider
         {
-            public string WebserviceUrl => "https://tradecensus.sharepoint.com/sites/tradecensus";
+            public string WebserviceUrl { get; set; } = "https://tradecensus.sharepoint.com/sites/tradecensus";
         }
 
         [Fact]
@@ -220,6 +220,13 @@ namespace TradeCensus.Tests
                 Assert.Equal("Mama's Kiosk", (string)fields["Outlet"]);
                 Assert.Equal("Photo of the shop front", (string)fields["Question"]);
                 Assert.Empty(await documents.GetFilesAsync());
+
+                // A site out of reach fails the file with its cause (an inner exception in the log text) and keeps it.
+                var away = new DocumentContext(platform, new DocumentService(platform, new DocumentDataStore(platform),
+                    new PicturesSite { WebserviceUrl = "https://away.sharepoint.example/sites/tradecensus" }));
+                await away.AddFileAsync("Trade Census Pictures/s_q_2.png", new byte[] { 4 }, new Dictionary<string, string> { { "Outlet", "Kiosk" } });
+                await Assert.ThrowsAsync<AggregateException>(() => away.SynchronizeAsync());
+                Assert.Single(await away.GetFilesAsync());
             }
         }
 
