@@ -252,7 +252,7 @@ namespace Talnerex.TradeCensus.Mobile.Services
             // failed request still leaves no cached tokens.
             var context = new AuthenticationContext(Constants.LoginOldAdalAuthority);
             context.TokenCache.Clear();
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             var url = String.Format(Constants.LogoutOldAdalUrl, Uri.EscapeDataString("http://tradecensus"));
             await client.GetAsync(url);
             // The host-to-resource map is reset only after the sign-out request completes; if
@@ -280,7 +280,7 @@ namespace Talnerex.TradeCensus.Mobile.Services
                 // token service again and stores the user it names.
                 this._serviceCrmToken = null;
                 this._sharePointToken = null;
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 var url = String.Format(Constants.LogoutUrl, Uri.EscapeDataString("http://tradecensus"));
                 await client.GetAsync(url);
             }

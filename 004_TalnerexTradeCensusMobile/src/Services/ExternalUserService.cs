@@ -79,11 +79,11 @@ namespace Talnerex.TradeCensus.Mobile.Services
         private async Task<string> ExecuteMessage(string url)
         {
             string token = await RequestAccessToken();
-            // A new client is created for every request and is not disposed.
-            var httpClient = new HttpClient();
+            // A new client is created for every request and disposed with its response.
+            using var httpClient = new HttpClient();
             httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(Constants.AuthenticationHeaderBearer, token);
 			httpClient.DefaultRequestHeaders.Add(Constants.AuthenticationHeaderApiKey, Constants.ExternalEnumeratorApiKey);
-			HttpResponseMessage responseMessage = await httpClient.GetAsync(url);
+			using HttpResponseMessage responseMessage = await httpClient.GetAsync(url);
             if (responseMessage.IsSuccessStatusCode)
             {
                 return await responseMessage.Content.ReadAsStringAsync();
