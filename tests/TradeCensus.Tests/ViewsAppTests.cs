@@ -302,6 +302,27 @@ namespace TradeCensus.Tests
         }
 
         [Fact]
+        public async Task UserWithoutATerritoryStartingTheAppAgainGetsTheMessageAndHome()
+        {
+            using (var phone = new ViewsPhone("noterritory@tradecensus.example"))
+            {
+                await Assert.ThrowsAsync<TimeoutException>(() => phone.SignInAsync(seconds: 5));
+                Assert.Contains(phone.Alerts, a => a.EndsWith(Resources.UserTCTerritoryNotAssigned));
+
+                // The chosen organization is kept, so the next start opens the synchronization page.
+                var app = phone.Start();
+                await ViewsPhone.Until(() => app.MainPage is SynchronizationPage);
+                var handler = new HandlerContext();
+                System.Threading.SynchronizationContext.SetSynchronizationContext(handler);
+                await phone.Until<SynchronizationPage>();
+                System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+                await phone.Until<MainPage>(p => p.ViewModel.IsInitialized, 30);
+                Assert.Null(handler.Thrown);
+                Assert.Equal(2, phone.Alerts.Count(a => a.EndsWith(Resources.UserTCTerritoryNotAssigned)));
+            }
+        }
+
+        [Fact]
         public async Task HomeCountsTheSurveysAndSaysWhatIsNotImplemented()
         {
             using (var phone = new ViewsPhone())

@@ -261,7 +261,9 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
         #region Methods
 
         /// <summary>
-        /// Initializes the synchronization and document contexts and checks for synchronization errors.
+        /// Initializes the synchronization and document contexts, makes the app's tables and checks
+        /// for synchronization errors. The tables are made here because a sync that stops before
+        /// its registration (a user without a territory) still ends on the home page, which reads them.
         /// </summary>
         [SuppressMessage("ReSharper", "UnusedAutoPropertyAccessor.Local")]
         [SuppressMessage("ReSharper", "UnusedVariable")]
@@ -270,6 +272,7 @@ namespace Talnerex.TradeCensus.Mobile.ViewModels
         {
             await _synchronizationContext.InitializeAsync();
             await _documentContext.InitializeAsync();
+            await _synchronizationContext.RegisterTables();
             HasErrors = (await _synchronizationContext.GetSyncErrorsAsync()).Any();
         }
 
